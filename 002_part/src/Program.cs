@@ -6,7 +6,6 @@ using System.IO;
 using Microsoft.Win32;
 using ZalriLio.SQLMultiScript.Engine;
 using ZalriLio.SQL.Controls.Help;
-using ZalriLio.Update.Client;
 using ZalriLio.Licensing.Client;
 
 internal static class Program
@@ -177,6 +176,21 @@ internal static class Program
 				m_applicationSettings = new AppState();
 			}
 			return m_applicationSettings;
+		}
+	}
+
+	/// <summary>
+	/// Gets the skin manager shared by the spinner panels
+	/// </summary>
+	internal static ZalriLio.SQL.Controls.SkinManager SharedSkinManager
+	{
+		get
+		{
+			if(m_SharedSkinManager == null)
+			{
+				m_SharedSkinManager = new ZalriLio.SQL.Controls.SkinManager();
+			}
+			return m_SharedSkinManager;
 		}
 	}
 
@@ -564,4 +578,5 @@ internal static class Program
 	}
 
 	private static AppState m_applicationSettings;
+	private static ZalriLio.SQL.Controls.SkinManager m_SharedSkinManager;
 }

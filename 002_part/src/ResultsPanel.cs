@@ -148,7 +148,7 @@ internal sealed class ResultsPanel : UserControl
         // Combo item order is Grid then Text, matching the DisplayFormat values cast here and in
         // DisplayMode_SelectedIndexChanged. Setting the index raises SelectedIndexChanged, which
         // writes the option back.
-        this.comboDisplayMode.SelectedIndex = (int) Program.OptionSet.Options.DisplayFormat;
+        this.comboDisplayMode.SelectedIndex = (int) Program.CurrentProject.Options.DisplayFormat;
         Program.RestoreSplitterDistance(this.resultSplitContainer, "ResultsSplitter2");
         Program.RestoreSplitterDistance(this.databaseSplitContainer, "ResultsSplitter1");
     }
@@ -216,7 +216,7 @@ internal sealed class ResultsPanel : UserControl
 
         this.textData = data;
 
-        switch (Program.OptionSet.Options.DisplayFormat)
+        switch (Program.CurrentProject.Options.DisplayFormat)
         {
             case DisplayFormat.Grid:
                 this.DisplayGridResults(data);
@@ -560,7 +560,7 @@ internal sealed class ResultsPanel : UserControl
 
         this.gridData = data;
 
-        switch (Program.OptionSet.Options.DisplayFormat)
+        switch (Program.CurrentProject.Options.DisplayFormat)
         {
             case DisplayFormat.Grid:
                 this.DisplayDataResult(data);
@@ -625,7 +625,7 @@ internal sealed class ResultsPanel : UserControl
             if (String.IsNullOrEmpty(column.Caption))
                 column.Caption = "(No column name)";
 
-            columnWidths.Add(Math.Min(Program.OptionSet.Options.MaximumCharactersPerColumn,
+            columnWidths.Add(Math.Min(Program.CurrentProject.Options.MaximumCharactersPerColumn,
                              Math.Max(size, column.Caption.Length)));
         }
 
@@ -882,14 +882,14 @@ internal sealed class ResultsPanel : UserControl
         // not shown for the new node.
         if (this.resultFetchInProgress)
         {
-            Program.Loader.CancelRetrive(this.currentResultFetchId);
+            Program.Engine.CancelRetrive(this.currentResultFetchId);
             this.resultFetchInProgress = false;
             this.currentResultFetchId = -1;
         }
 
         if (this.dbFetchInProgress)
         {
-            Program.Loader.CancelRetrive(this.currentDBFetchId);
+            Program.Engine.CancelRetrive(this.currentDBFetchId);
             this.dbFetchInProgress = false;
             this.currentDBFetchId = -1;
         }
@@ -961,7 +961,7 @@ internal sealed class ResultsPanel : UserControl
 
         if (this.dbFetchInProgress)
         {
-            Program.Loader.CancelRetrive(this.currentDBFetchId);
+            Program.Engine.CancelRetrive(this.currentDBFetchId);
             this.dbFetchInProgress = false;
             this.currentDBFetchId = -1;
         }
@@ -1015,7 +1015,7 @@ internal sealed class ResultsPanel : UserControl
 
                     this.ResultTabControlSelected(this.resultsTabControl, tabArgs);
                 }
-                else if (state.Result == FetchResult.Ok && this.resultsTabControl.TabPages.Count > 1)
+                else if (state.Result == FetchResult.Success && this.resultsTabControl.TabPages.Count > 1)
                 {
                     // The index moves from 0 to 1 here, so the Selected event itself loads the
                     // tab.
@@ -1107,13 +1107,13 @@ internal sealed class ResultsPanel : UserControl
     private void FetchMessages(int fetchId, ScriptRecord script, IList<Database> dbs)
     {
         this.dbFetchInProgress = true;
-        this.currentDBFetchId = Program.Loader.GetMessages(fetchId, script, dbs);
+        this.currentDBFetchId = Program.Engine.GetMessages(fetchId, script, dbs);
     }
 
     private void FetchResults(int fetchNo, ScriptRecord script, IList<Database> dbs, int batchCount, int resultSetNumber)
     {
         this.dbFetchInProgress = true;
-        this.currentDBFetchId = Program.Loader.GetDataset(fetchNo, script, dbs, batchCount, resultSetNumber);
+        this.currentDBFetchId = Program.Engine.GetDataset(fetchNo, script, dbs, batchCount, resultSetNumber);
     }
     #endregion
 
@@ -1136,7 +1136,7 @@ internal sealed class ResultsPanel : UserControl
         // If a retrieve is executing, cancel it..
         if (!DesignMode && this.dbFetchInProgress)
         {
-            Program.Loader.CancelRetrive(this.currentDBFetchId);
+            Program.Engine.CancelRetrive(this.currentDBFetchId);
             this.dbFetchInProgress = false;
             this.currentDBFetchId = -1;
         }
@@ -1152,7 +1152,7 @@ internal sealed class ResultsPanel : UserControl
     #region Database Name Option
     private void chkDB_CheckedChanged(object sender, EventArgs e)
     {
-        if (Program.OptionSet.Options.DisplayFormat == DisplayFormat.Grid)
+        if (Program.CurrentProject.Options.DisplayFormat == DisplayFormat.Grid)
         {
             if (this.dataGridControl.DataSource == null)
             {
@@ -1225,7 +1225,7 @@ internal sealed class ResultsPanel : UserControl
 
     private void CancelFetches()
     {
-        Program.Loader.CancelCurrentFetchs();
+        Program.Engine.CancelCurrentFetchs();
 
         // The warning is shown once for the life of the panel.
         if (!this.cancelWarningShown)
@@ -1449,13 +1449,13 @@ internal sealed class ResultsPanel : UserControl
         if (this.scriptTreeView.SelectedNode.Level == 0)
         {
             FetchState state = (FetchState) this.scriptTreeView.SelectedNode.Tag;
-            Program.Loader.DeleteFetch(state.FetchId);
+            Program.Engine.DeleteFetch(state.FetchId);
         }
 
         else if (this.scriptTreeView.SelectedNode.Level == 1)
         {
             ScriptFetchState state = (ScriptFetchState) this.scriptTreeView.SelectedNode.Tag;
-            Program.Loader.DeleteFetch(state.FetchId, state.Script);
+            Program.Engine.DeleteFetch(state.FetchId, state.Script);
         }
 
 
@@ -1522,7 +1522,7 @@ internal sealed class ResultsPanel : UserControl
         this.textData = null;
         this.textOutput = null;
 
-        Program.Loader.DeleteAll();
+        Program.Engine.DeleteAll();
 
         this.scriptTreeView.BeginUpdate();
         this.scriptTreeView.Nodes.Clear();
@@ -1558,7 +1558,7 @@ internal sealed class ResultsPanel : UserControl
     {
         SaveFileDialogWithEncoding dialog = new SaveFileDialogWithEncoding();
         dialog.InitialDirectory = Program.LastFolderPath;
-        switch (Program.OptionSet.Options.DisplayFormat)
+        switch (Program.CurrentProject.Options.DisplayFormat)
         {
             case DisplayFormat.Text:
                 dialog.Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*";
@@ -1825,7 +1825,7 @@ internal sealed class ResultsPanel : UserControl
             {
                 switch ((FetchResult) e.CellValue)
                 {
-                    case FetchResult.Ok:
+                    case FetchResult.Success:
                         img = ImageResources.CheckCol;
                         break;
                     case FetchResult.Cancelled:
@@ -1878,7 +1878,7 @@ internal sealed class ResultsPanel : UserControl
         // Cancel any running retrieve
         if (this.dbFetchInProgress)
         {
-            Program.Loader.CancelRetrive(this.currentDBFetchId);
+            Program.Engine.CancelRetrive(this.currentDBFetchId);
             this.dbFetchInProgress = false;
             this.currentDBFetchId = -1;
         }
@@ -2004,7 +2004,7 @@ internal sealed class ResultsPanel : UserControl
 
         if (this.resultFetchInProgress)
         {
-            Program.Loader.CancelRetrive(this.currentResultFetchId);
+            Program.Engine.CancelRetrive(this.currentResultFetchId);
             this.resultFetchInProgress = false;
             this.currentResultFetchId = -1;
         }
@@ -2022,7 +2022,7 @@ internal sealed class ResultsPanel : UserControl
             // The answer comes back through OnResultSetsReady, which rebuilds the result tabs.
             // Selecting a script therefore reaches the tabs through DataSource, then
             // RowCountChanged, then this call.
-            this.currentResultFetchId = Program.Loader.GetDataSetInfo(scriptState.FetchId, scriptState.Script);
+            this.currentResultFetchId = Program.Engine.GetDataSetInfo(scriptState.FetchId, scriptState.Script);
         }
     }
 
@@ -2084,7 +2084,7 @@ internal sealed class ResultsPanel : UserControl
 
             if (this.resultFetchInProgress)
             {
-                Program.Loader.CancelRetrive(this.currentResultFetchId);
+                Program.Engine.CancelRetrive(this.currentResultFetchId);
                 this.resultFetchInProgress = false;
                 this.currentResultFetchId = -1;
             }
@@ -2096,7 +2096,7 @@ internal sealed class ResultsPanel : UserControl
                 ScriptFetchState scriptState = selectedNode.Tag as ScriptFetchState;
 
                 this.resultFetchInProgress = true;
-                this.currentResultFetchId = Program.Loader.GetDataSetInfo(scriptState.FetchId, scriptState.Script);
+                this.currentResultFetchId = Program.Engine.GetDataSetInfo(scriptState.FetchId, scriptState.Script);
             }
         }
 
@@ -2265,7 +2265,7 @@ internal sealed class ResultsPanel : UserControl
     /// </summary>
     private void DisplayMode_SelectedIndexChanged(object sender, EventArgs e)
     {
-        Program.OptionSet.Options.DisplayFormat = (DisplayFormat) this.comboDisplayMode.SelectedIndex;
+        Program.CurrentProject.Options.DisplayFormat = (DisplayFormat) this.comboDisplayMode.SelectedIndex;
         if (this.scriptTreeView.SelectedNode != null && this.scriptTreeView.SelectedNode.Level == 1)
         {
             this.ResultTabControlSelected(this.resultsTabControl,
