@@ -2810,7 +2810,7 @@ internal sealed class ResultsPanel : UserControl
         this.saveButton.TabIndex = 1;
         this.saveButton.Text = "Sa&ve...";
         this.saveButton.TextImageRelation = TextImageRelation.ImageBeforeText;
-        this.toolTip.SetToolTip(this.saveButton, StringResources.SaveTooltip);
+        this.toolTip.SetToolTip(this.saveButton, StringResources.SaveToolTip);
         this.saveButton.UseVisualStyleBackColor = true;
         this.saveButton.Click += new EventHandler(this.SaveButton_Click);
         //
