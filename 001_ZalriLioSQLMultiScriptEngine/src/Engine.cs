@@ -1111,9 +1111,13 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                     finally
                     {
                         // A branch above that committed and disposed the running transaction
-                        // leaves it without a connection. A new one is begun here so later inserts
-                        // again share one transaction, and the row counter restarts.
-                        if (transaction.Connection == null)
+                        // leaves it without a connection (a disposed transaction throws when
+                        // asked). A new one is begun here so later inserts again share one
+                        // transaction, and the row counter restarts.
+                        bool ended;
+                        try { ended = transaction.Connection == null; }
+                        catch (ObjectDisposedException) { ended = true; }
+                        if (ended)
                         {
                             transaction = storeConn.BeginTransaction(false);
                             c = 0;
@@ -1766,7 +1770,7 @@ SET TEXTSIZE {0};", engine.aj);
                 try
                 {
                     // batchNo counts only non-empty batches, including ones that failed under
-                    // IgnoreAndContinue.
+                    // ContinueExecuting.
                     while (batchess.MoveNext() && ret != FetchResult.Cancelled)
                     {
                         if (engine.ah)
@@ -1868,9 +1872,9 @@ SET TEXTSIZE {0};", engine.aj);
                                 string msg = string.Format("Msg {0}, Level {1}, State {2}, Line {3}\r\n{4}", sq.Number, sq.Class, sq.State, sq.LineNumber, sq.Message);
                                 OnFetchError(msg);
                                 ret = FetchResult.Error;
-                                // Outside IgnoreAndContinue, the first failing batch ends the
+                                // Outside ContinueExecuting, the first failing batch ends the
                                 // script and the remaining batches do not run.
-                                if (eMode != ErrorMode.IgnoreAndContinue)
+                                if (eMode != ErrorMode.ContinueExecuting)
                                 {
                                     break;
                                 }
@@ -1881,7 +1885,7 @@ SET TEXTSIZE {0};", engine.aj);
                                 string msg = e.Message;
                                 OnFetchError(msg);
                                 ret = FetchResult.Error;
-                                if (eMode != ErrorMode.IgnoreAndContinue)
+                                if (eMode != ErrorMode.ContinueExecuting)
                                 {
                                     break;
                                 }
@@ -1937,8 +1941,8 @@ SET TEXTSIZE {0};", engine.aj);
                 if (printed == false)
                 {
                     OnFetchMessage("Command(s) completed successfully.");
-                    printed = false;
                 }
+                printed = false;
 
                 ScriptFetchedQuery sfq = new ScriptFetchedQuery();
                 sfq.script = curScript;

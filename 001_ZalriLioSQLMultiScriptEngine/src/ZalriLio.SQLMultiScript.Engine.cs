@@ -159,17 +159,17 @@ namespace ZalriLio.SQLMultiScript.Engine
             switch (this.encoding)
             {
                 // ASCII encoding replaces every character above 127 with '?', so such text does
-                // not survive a save as Ansi.
-                case EncodingType.Ansi:
+                // not survive a save as ASCII.
+                case EncodingType.ASCII:
                     encoding = System.Text.Encoding.ASCII;
                     break;
 
-                case EncodingType.Unicode:
+                case EncodingType.UTF16:
                     encoding = System.Text.Encoding.Unicode;
                     break;
 
                 default:
-                case EncodingType.Utf8:
+                case EncodingType.UTF8WithBom:
                     encoding = System.Text.Encoding.UTF8;
                     break;
             }
@@ -179,12 +179,12 @@ namespace ZalriLio.SQLMultiScript.Engine
             using (FileStream fs = new FileStream(System.IO.Path.Combine(this.dir, this.name), FileMode.Create, FileAccess.Write))
             {
                 byte[] preamble = encoding.GetPreamble();
-                // The byte-order mark is written only for UTF-8 and UTF-16. ASCII has an empty
-                // preamble anyway.
+                // The byte-order mark is written only for UTF-8 with BOM and UTF-16. ASCII and
+                // plain UTF-8 (the default case) are written without one.
                 switch (this.encoding)
                 {
-                    case EncodingType.Utf8:
-                    case EncodingType.Unicode:
+                    case EncodingType.UTF8WithBom:
+                    case EncodingType.UTF16:
                         fs.Write(preamble, 0, preamble.Length);
                         break;
                 }
@@ -388,7 +388,7 @@ namespace ZalriLio.SQLMultiScript.Engine
             this.timeout = server.Timeout;
             this.packetSize = server.PacketSize;
             this.encryptConnection = server.EncryptConnection;
-            this.cserver = server.ActualServerName;
+            this.cserver = server.FixedServerName;
         }
 
         /// <summary>
@@ -512,7 +512,7 @@ namespace ZalriLio.SQLMultiScript.Engine
                 connectionString.ConnectTimeout = Timeout;
                 connectionString.PacketSize = PacketSize;
                 connectionString.Encrypt = EncryptConnection;
-                connectionString.ApplicationName = Strings.MakeApplicationName();
+                connectionString.ApplicationName = Strings.GetApplicationName();
                 // Must be asynchronous to support BeginExecute since we want to thread our own work and support cancellation
                 connectionString.AsynchronousProcessing = true;
                 connectionString.InitialCatalog = Name;
