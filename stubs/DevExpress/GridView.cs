@@ -167,7 +167,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             IBindingList bindingList = this.list as IBindingList;
             if (bindingList != null) bindingList.ListChanged += List_ListChanged;
             BuildRowMap();
-            SyncRows();
+            SyncAll(); // a column's cell type follows its field's type
         }
 
         internal void OnRowCountChanged()
