@@ -361,17 +361,22 @@ internal sealed class MainForm : Form
 				return true;
 			}
 
-			SaveFileDialogWithEncoding dialog = new SaveFileDialogWithEncoding();
-			dialog.Filter = "SQL files (*.sql)|*.sql|All files (*.*)|*.*";
-			dialog.DefaultExt = "sql";
-			dialog.FileName = script.Name;
-			dialog.InitialDirectory = script.Dir ?? Program.LastFolderPath;
-			if (dialog.ShowDialog() != DialogResult.OK)
-				return false;
+			using (SaveFileDialogWithEncoding dialog = new SaveFileDialogWithEncoding())
+			{
+				dialog.Filter = "SQL files (*.sql)|*.sql|All files (*.*)|*.*";
+				dialog.DefaultExt = "sql";
+				dialog.FileName = script.Name;
+				dialog.InitialDirectory = script.Dir ?? Program.LastFolderPath;
+				// A script read from a file keeps its encoding unless another is chosen.
+				if (script.State != ScriptRecordState.UNSAVED)
+					dialog.EncodingType = script.EncodingType;
+				if (dialog.ShowDialog(this) != DialogResult.OK)
+					return false;
 
-			script.Save(Path.GetFileName(dialog.FileName), Path.GetDirectoryName(dialog.FileName), dialog.EncodingType);
-			Program.SetLastFolderPath(Path.GetDirectoryName(dialog.FileName));
-			return true;
+				script.Save(Path.GetFileName(dialog.FileName), Path.GetDirectoryName(dialog.FileName), dialog.EncodingType);
+				Program.SetLastFolderPath(Path.GetDirectoryName(dialog.FileName));
+				return true;
+			}
 		}
 		catch (Exception ex)
 		{
@@ -1036,7 +1041,7 @@ internal sealed class AddDatabasesForm : Form
 	private List<Database> m_Databases = new List<Database>();
 
 	private IContainer components;
-	private ComboBox m_ServerComboBox;
+	private ListBox m_ServersListBox;
 	private Button m_RefreshButton;
 	private ConnectionPropertiesControl m_Authentication;
 	private Button m_ListDatabasesButton;
@@ -1069,15 +1074,13 @@ internal sealed class AddDatabasesForm : Form
 
 	private void FillServers()
 	{
-		string text = this.m_ServerComboBox.Text;
-		this.m_ServerComboBox.BeginUpdate();
-		this.m_ServerComboBox.Items.Clear();
+		this.m_ServersListBox.BeginUpdate();
+		this.m_ServersListBox.Items.Clear();
 		foreach (Server server in ServerRegistry.Instance.Servers)
 		{
-			this.m_ServerComboBox.Items.Add(server.ServerName);
+			this.m_ServersListBox.Items.Add(server.ServerName);
 		}
-		this.m_ServerComboBox.EndUpdate();
-		this.m_ServerComboBox.Text = text;
+		this.m_ServersListBox.EndUpdate();
 	}
 
 	/// <summary>
@@ -1100,9 +1103,9 @@ internal sealed class AddDatabasesForm : Form
 		Cursor.Current = Cursors.Default;
 	}
 
-	private void ServerComboBox_SelectedIndexChanged(object sender, EventArgs e)
+	private void ServersListBox_SelectedIndexChanged(object sender, EventArgs e)
 	{
-		Server server = FindServer(this.m_ServerComboBox.SelectedItem as string);
+		Server server = FindServer(this.m_ServersListBox.SelectedItem as string);
 		if (server != null)
 			this.m_Authentication.Server = server;
 	}
@@ -1127,15 +1130,11 @@ internal sealed class AddDatabasesForm : Form
 
 	private void ListDatabasesButton_Click(object sender, EventArgs e)
 	{
-		string serverName = this.m_ServerComboBox.Text.Trim();
-		if (serverName.Length == 0)
-		{
-			this.m_ServerComboBox.Focus();
-			return;
-		}
-
-		Server server = new Server(serverName);
+		Server server = new Server(String.Empty);
 		this.m_Authentication.ApplyCredentials(server);
+		if (server.ServerName.Length == 0)
+			return;
+
 		this.m_DatabasesListBox.Items.Clear();
 		this.m_Server = null;
 		this.m_Authentication.ShowError = false;
@@ -1208,9 +1207,9 @@ internal sealed class AddDatabasesForm : Form
 		System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
 		TableLayoutPanel layout = new TableLayoutPanel();
 		FlowLayoutPanel buttonsPanel = new FlowLayoutPanel();
-		Label serverLabel = new Label();
+		Label serversLabel = new Label();
 		Label databasesLabel = new Label();
-		this.m_ServerComboBox = new ComboBox();
+		this.m_ServersListBox = new ListBox();
 		this.m_RefreshButton = new Button();
 		this.m_Authentication = new ConnectionPropertiesControl();
 		this.m_ListDatabasesButton = new Button();
@@ -1223,44 +1222,46 @@ internal sealed class AddDatabasesForm : Form
 		// 
 		// layout
 		// 
-		layout.ColumnCount = 3;
-		layout.ColumnStyles.Add(new ColumnStyle());
+		layout.ColumnCount = 2;
 		layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
 		layout.ColumnStyles.Add(new ColumnStyle());
-		layout.Controls.Add(serverLabel, 0, 0);
-		layout.Controls.Add(this.m_ServerComboBox, 1, 0);
-		layout.Controls.Add(this.m_RefreshButton, 2, 0);
-		layout.Controls.Add(this.m_Authentication, 0, 1);
-		layout.SetColumnSpan(this.m_Authentication, 3);
-		layout.Controls.Add(this.m_ListDatabasesButton, 2, 2);
-		layout.Controls.Add(databasesLabel, 0, 3);
-		layout.SetColumnSpan(databasesLabel, 3);
-		layout.Controls.Add(this.m_DatabasesListBox, 0, 4);
-		layout.SetColumnSpan(this.m_DatabasesListBox, 3);
+		layout.Controls.Add(serversLabel, 0, 0);
+		layout.Controls.Add(this.m_RefreshButton, 1, 0);
+		layout.Controls.Add(this.m_ServersListBox, 0, 1);
+		layout.SetColumnSpan(this.m_ServersListBox, 2);
+		layout.Controls.Add(this.m_Authentication, 0, 2);
+		layout.SetColumnSpan(this.m_Authentication, 2);
+		layout.Controls.Add(this.m_ListDatabasesButton, 1, 3);
+		layout.Controls.Add(databasesLabel, 0, 4);
+		layout.SetColumnSpan(databasesLabel, 2);
+		layout.Controls.Add(this.m_DatabasesListBox, 0, 5);
+		layout.SetColumnSpan(this.m_DatabasesListBox, 2);
 		layout.Dock = DockStyle.Fill;
 		layout.Name = "layout";
 		layout.Padding = new Padding(9);
-		layout.RowCount = 5;
+		layout.RowCount = 6;
 		layout.RowStyles.Add(new RowStyle());
+		layout.RowStyles.Add(new RowStyle(SizeType.Percent, 40F));
 		layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 190F));
 		layout.RowStyles.Add(new RowStyle());
 		layout.RowStyles.Add(new RowStyle());
-		layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
+		layout.RowStyles.Add(new RowStyle(SizeType.Percent, 60F));
 		layout.TabIndex = 0;
 		// 
-		// serverLabel
+		// serversLabel
 		// 
-		serverLabel.Anchor = AnchorStyles.Left;
-		serverLabel.AutoSize = true;
-		serverLabel.Name = "serverLabel";
-		serverLabel.Text = "&Server:";
+		serversLabel.Anchor = AnchorStyles.Left;
+		serversLabel.AutoSize = true;
+		serversLabel.Name = "serversLabel";
+		serversLabel.Text = "&Known servers (pick one, or type a server name below):";
 		// 
-		// m_ServerComboBox
+		// m_ServersListBox
 		// 
-		this.m_ServerComboBox.Dock = DockStyle.Fill;
-		this.m_ServerComboBox.Name = "m_ServerComboBox";
-		this.m_ServerComboBox.TabIndex = 1;
-		this.m_ServerComboBox.SelectedIndexChanged += new EventHandler(this.ServerComboBox_SelectedIndexChanged);
+		this.m_ServersListBox.Dock = DockStyle.Fill;
+		this.m_ServersListBox.IntegralHeight = false;
+		this.m_ServersListBox.Name = "m_ServersListBox";
+		this.m_ServersListBox.TabIndex = 1;
+		this.m_ServersListBox.SelectedIndexChanged += new EventHandler(this.ServersListBox_SelectedIndexChanged);
 		// 
 		// m_RefreshButton
 		// 
@@ -1278,7 +1279,7 @@ internal sealed class AddDatabasesForm : Form
 		this.m_Authentication.InformativeText = false;
 		this.m_Authentication.MaxLoginLength = 512;
 		this.m_Authentication.Name = "m_Authentication";
-		this.m_Authentication.ReadOnlyServer = true;
+		this.m_Authentication.ReadOnlyServer = false;
 		this.m_Authentication.ShowError = false;
 		this.m_Authentication.StatusText = "";
 		this.m_Authentication.TabIndex = 3;
@@ -1341,7 +1342,7 @@ internal sealed class AddDatabasesForm : Form
 		// 
 		this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 		this.AutoScaleMode = AutoScaleMode.Font;
-		this.ClientSize = new System.Drawing.Size(430, 520);
+		this.ClientSize = new System.Drawing.Size(430, 600);
 		this.Controls.Add(layout);
 		this.Controls.Add(buttonsPanel);
 		this.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
@@ -1349,7 +1350,7 @@ internal sealed class AddDatabasesForm : Form
 		this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 		this.MaximizeBox = false;
 		this.MinimizeBox = false;
-		this.MinimumSize = new System.Drawing.Size(380, 440);
+		this.MinimumSize = new System.Drawing.Size(380, 520);
 		this.Name = "AddDatabasesForm";
 		this.ShowInTaskbar = false;
 		this.StartPosition = FormStartPosition.CenterParent;
