@@ -35,12 +35,12 @@ namespace SqlServerStandIn
 
         public int BrowserPort { get; private set; }
 
-        internal string Login { get; private set; }
+        internal string Login { get; }
 
-        internal string Password { get; private set; }
+        internal string Password { get; }
 
         /// <summary>What @@SERVERNAME returns and errors name as their server.</summary>
-        internal string Name { get; private set; }
+        internal string Name { get; }
 
         public void Start()
         {
@@ -128,11 +128,7 @@ namespace SqlServerStandIn
                 {
                     request = browser.Receive(ref client);
                 }
-                catch (SocketException)
-                {
-                    continue;
-                }
-                catch (ObjectDisposedException)
+                catch (Exception)
                 {
                     return;
                 }
@@ -146,13 +142,7 @@ namespace SqlServerStandIn
                 answer[1] = (byte)text.Length;
                 answer[2] = (byte)(text.Length >> 8);
                 text.CopyTo(answer, 3);
-                try
-                {
-                    browser.Send(answer, answer.Length, client);
-                }
-                catch (SocketException)
-                {
-                }
+                browser.Send(answer, answer.Length, client);
             }
         }
 

@@ -7,11 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
 {
-    internal struct Statement
-    {
-        public string Text;
-        public int Line;
-    }
+    internal struct Statement { public string Text; public int Line; }
 
     internal static class TSql
     {
@@ -34,8 +30,7 @@ namespace SqlServerStandIn
 
         private static readonly string[][] Errors =
         {
-            new[] { "near \"(.*)\": syntax error", "102", "Incorrect syntax near '{0}'." },
-            new[] { "unrecognized token: \"(.*)\"", "102", "Incorrect syntax near '{0}'." },
+            new[] { "(?:near|unrecognized token:) \"(.*)\"", "102", "Incorrect syntax near '{0}'." },
             new[] { "incomplete input()", "102", "Incorrect syntax near the end of the statement.{0}" },
             new[] { "no such table: (.*)", "208", "Invalid object name '{0}'." },
             new[] { "no such column: (.*)", "207", "Invalid column name '{0}'." },

@@ -54,19 +54,11 @@ namespace SqlServerStandIn
                     else if (type == 0x10 && !Login(message)) break;
                     else if (type == 0x06) Attention();
                     else if (type == 0x01 && database != null) StartBatch(Encoding.Unicode.GetString(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0)));
-                    else if (type != 0x10)
-                    {
-                        writer.Message(50000, 16, "This server understands only SQL batches.", server.Name, 1);
-                        writer.Done(TdsWriter.DoneError, 0);
-                        writer.End();
-                    }
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
-            }
-            catch (SocketException)
-            {
+                // The client went away, or the server is closing.
             }
             finally
             {
@@ -106,22 +98,8 @@ namespace SqlServerStandIn
 
         private void PreLogin()
         {
-            // VERSION, ENCRYPTION = 2 (not supported), INSTOPT, THREADID (empty), MARS = 0.
-            byte[] options = { 0, 1, 2, 3, 4 };
-            byte[] lengths = { 6, 1, 1, 0, 1 };
-            byte[] data = { 15, 0, 0x07, 0xD0, 0, 0, 2, 0, 0 };
-            int offset = options.Length * 5 + 1;
-            for (int i = 0; i < options.Length; i++)
-            {
-                writer.U8(options[i]);
-                writer.U8(offset >> 8);
-                writer.U8(offset);
-                writer.U8(0);
-                writer.U8(lengths[i]);
-                offset += lengths[i];
-            }
-            writer.U8(0xFF);
-            writer.Bytes(data);
+            // Options VERSION, ENCRYPTION = 2 (not supported), INSTOPT, THREADID (empty), MARS = 0; offsets big-endian.
+            writer.Bytes(new byte[] { 0, 0, 26, 0, 6, 1, 0, 32, 0, 1, 2, 0, 33, 0, 1, 3, 0, 34, 0, 0, 4, 0, 34, 0, 1, 0xFF, 15, 0, 0x07, 0xD0, 0, 0, 2, 0, 0 });
             writer.End();
         }
 
@@ -179,12 +157,7 @@ namespace SqlServerStandIn
 
         private void Attention()
         {
-            lock (gate)
-            {
-                cancelled = true;
-                if (!finished) Interrupt();
-            }
-            if (worker != null) worker.Join();
+            StopWorker();
             if (!attentionAnswered)
             {
                 writer.Done(TdsWriter.DoneAttention, 0);
@@ -192,29 +165,22 @@ namespace SqlServerStandIn
             }
         }
 
+        /// <summary>Interrupts the running batch, if any, and waits for its end.</summary>
         private void StopWorker()
         {
             if (worker == null) return;
             lock (gate)
             {
-                if (!finished)
+                cancelled = true;
+                try
                 {
-                    cancelled = true;
-                    Interrupt();
+                    if (!finished) database.Cancel();
+                }
+                catch (Exception)
+                {
                 }
             }
             worker.Join();
-        }
-
-        private void Interrupt()
-        {
-            try
-            {
-                database.Cancel();
-            }
-            catch (Exception)
-            {
-            }
         }
 
         private void RunBatch(string text)
@@ -363,48 +329,28 @@ namespace SqlServerStandIn
             writer.U16(columns);
             for (int i = 0; i < columns; i++)
             {
-                bool ints = false, floats = false, texts = false, blobs = false;
-                int longest = 0;
+                // Bits 1 integer, 2 real, 4 text, 8 blob: what the first rows hold, else what the column was declared as.
+                int seen = 0;
                 foreach (object[] row in first)
                 {
                     object v = row[i];
-                    ints |= v is long;
-                    floats |= v is double;
-                    texts |= v is string;
-                    blobs |= v is byte[];
-                    longest = Math.Max(longest, v is string ? ((string)v).Length * 2 : v is byte[] ? ((byte[])v).Length : 0);
+                    seen |= v is long ? 1 : v is double ? 2 : v is string ? 4 : v is byte[] ? 8 : 0;
+                    max[i] |= (v is string ? ((string)v).Length * 2 : v is byte[] ? ((byte[])v).Length : 0) > 8000;
                 }
                 string declared = (reader.GetDataTypeName(i) ?? "").ToUpperInvariant();
-                if (!ints && !floats && !texts && !blobs)
-                {
-                    texts = Regex.IsMatch(declared, "CHAR|TEXT|CLOB|DATE|TIME");
-                    blobs = declared.Contains("BLOB") || declared.Contains("BINARY");
-                    floats = Regex.IsMatch(declared, "REAL|FLOA|DOUB");
-                }
-                kinds[i] = texts || (blobs && (ints || floats)) ? TextColumn : blobs ? BinaryColumn : floats ? FloatColumn : IntColumn;
-                max[i] = longest > 8000;
+                if (seen == 0) seen = Regex.IsMatch(declared, "CHAR|TEXT|CLOB|DATE|TIME") ? 4 : Regex.IsMatch(declared, "BLOB|BINARY") ? 8 : Regex.IsMatch(declared, "REAL|FLOA|DOUB") ? 2 : 1;
+                kinds[i] = seen == 8 ? BinaryColumn : seen >= 4 ? TextColumn : seen >= 2 ? FloatColumn : IntColumn;
                 writer.I32(0);
                 writer.U16(1);
-                if (kinds[i] == IntColumn) writer.Bytes(new byte[] { 0x26, 8 });
-                if (kinds[i] == FloatColumn) writer.Bytes(new byte[] { 0x6D, 8 });
-                if (kinds[i] == BinaryColumn) writer.U8(0xA5);
-                if (kinds[i] == TextColumn) writer.U8(0xE7);
+                writer.Bytes(new[] { new byte[] { 0x26, 8 }, new byte[] { 0x6D, 8 }, new byte[] { 0xE7 }, new byte[] { 0xA5 } }[kinds[i]]);
                 if (kinds[i] >= TextColumn) writer.U16(max[i] ? 0xFFFF : 8000);
                 if (kinds[i] == TextColumn) writer.Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 });
                 string name = reader.GetName(i) ?? "";
                 writer.BVarChar(name.Length > 128 ? name.Substring(0, 128) : name);
             }
-            long count = 0;
-            foreach (object[] row in first)
-            {
-                SendRow(row, kinds, max);
-                count++;
-            }
-            while (!cancelled && reader.Read())
-            {
-                SendRow(ReadRow(reader), kinds, max);
-                count++;
-            }
+            foreach (object[] row in first) SendRow(row, kinds, max);
+            long count = first.Count;
+            for (; !cancelled && reader.Read(); count++) SendRow(ReadRow(reader), kinds, max);
             return count;
         }
 
