@@ -281,9 +281,12 @@ namespace SqlServerStandIn
         {
             code = Regex.Replace(code, @"\bdb_name\s*\(\s*\)", Quote(databaseName), RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"@@SERVERNAME\b", Quote(server.Name), RegexOptions.IgnoreCase);
-            List<string> names = new List<string>();
-            foreach (string name in server.DatabaseNames()) names.Add("SELECT " + Quote(name) + " AS name");
-            return Regex.Replace(code, @"\b(master\.(dbo)?\.)?sysdatabases\b|\bsys\.databases\b", "(" + string.Join(" UNION ALL ", names) + ")", RegexOptions.IgnoreCase);
+            return Regex.Replace(code, @"\b(master\.(dbo)?\.)?sysdatabases\b|\bsys\.databases\b", m =>
+            {
+                List<string> names = new List<string>();
+                foreach (string name in server.DatabaseNames()) names.Add("SELECT " + Quote(name) + " AS name");
+                return "(" + string.Join(" UNION ALL ", names) + ")";
+            }, RegexOptions.IgnoreCase);
         }
 
         private static string Quote(string text)
