@@ -92,12 +92,6 @@ namespace DevExpress.XtraGrid
             base.OnContextMenuStripChanged(e);
         }
 
-        protected override void OnFontChanged(EventArgs e)
-        {
-            this.Grid.Font = this.Font;
-            base.OnFontChanged(e);
-        }
-
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }
