@@ -48,9 +48,14 @@ namespace Engine.Tests
             Engine.MessagesRetrived += (sender, e) => answers.Add((object)e ?? DBNull.Value);
         }
 
+        public Server NewServer()
+        {
+            return new Server("127.0.0.1," + server.Port, Login, Password);
+        }
+
         public Database Db(string name)
         {
-            return new Database(name, new Server("127.0.0.1," + server.Port, Login, Password));
+            return new Database(name, NewServer());
         }
 
         public static ScriptRecord Script(string name, string text)
