@@ -9,7 +9,8 @@ using System.Windows.Forms;
 internal sealed class SplashForm : System.Windows.Forms.Form
 {
 	private System.ComponentModel.IContainer components = null;
-	private PictureBox pictureBox1;
+	private Panel borderPanel;
+	private Label titleLabel;
 	private Label loadingLabel;
 	private bool m_Shown;
 
@@ -50,31 +51,44 @@ internal sealed class SplashForm : System.Windows.Forms.Form
 	/// </summary>
 	private void InitializeComponent()
 	{
-		this.pictureBox1 = new System.Windows.Forms.PictureBox();
+		this.borderPanel = new System.Windows.Forms.Panel();
+		this.titleLabel = new System.Windows.Forms.Label();
 		this.loadingLabel = new System.Windows.Forms.Label();
-		((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
+		this.borderPanel.SuspendLayout();
 		this.SuspendLayout();
 		// 
-		// pictureBox1
+		// borderPanel
 		// 
-		this.pictureBox1.Dock = System.Windows.Forms.DockStyle.Top;
-		this.pictureBox1.Image = ((System.Drawing.Image)(SQLMultiScript.Properties.ImageResources.About));
-		this.pictureBox1.Location = new System.Drawing.Point(0, 0);
-		this.pictureBox1.Name = "pictureBox1";
-		this.pictureBox1.Size = new System.Drawing.Size(424, 208);
-		this.pictureBox1.SizeMode = System.Windows.Forms.PictureBoxSizeMode.AutoSize;
-		this.pictureBox1.TabIndex = 0;
-		this.pictureBox1.TabStop = false;
+		this.borderPanel.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+		this.borderPanel.Controls.Add(this.loadingLabel);
+		this.borderPanel.Controls.Add(this.titleLabel);
+		this.borderPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+		this.borderPanel.Location = new System.Drawing.Point(0, 0);
+		this.borderPanel.Name = "borderPanel";
+		this.borderPanel.Size = new System.Drawing.Size(360, 120);
+		this.borderPanel.TabIndex = 0;
+		// 
+		// titleLabel
+		// 
+		this.titleLabel.Dock = System.Windows.Forms.DockStyle.Fill;
+		this.titleLabel.Font = new System.Drawing.Font("Tahoma", 18F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+		this.titleLabel.Location = new System.Drawing.Point(0, 0);
+		this.titleLabel.Name = "titleLabel";
+		this.titleLabel.Padding = new System.Windows.Forms.Padding(12, 0, 12, 0);
+		this.titleLabel.Size = new System.Drawing.Size(358, 86);
+		this.titleLabel.TabIndex = 0;
+		this.titleLabel.Text = "SQL Multi Script";
+		this.titleLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 		// 
 		// loadingLabel
 		// 
-		this.loadingLabel.Dock = System.Windows.Forms.DockStyle.Fill;
-		this.loadingLabel.Location = new System.Drawing.Point(0, 208);
+		this.loadingLabel.Dock = System.Windows.Forms.DockStyle.Bottom;
+		this.loadingLabel.Location = new System.Drawing.Point(0, 86);
 		this.loadingLabel.Name = "loadingLabel";
 		this.loadingLabel.Padding = new System.Windows.Forms.Padding(12, 0, 12, 0);
-		this.loadingLabel.Size = new System.Drawing.Size(424, 32);
+		this.loadingLabel.Size = new System.Drawing.Size(358, 32);
 		this.loadingLabel.TabIndex = 1;
-		this.loadingLabel.Text = "SQL Multi Script is loading...";
+		this.loadingLabel.Text = "Loading...";
 		this.loadingLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 		// 
 		// SplashForm
@@ -82,10 +96,9 @@ internal sealed class SplashForm : System.Windows.Forms.Form
 		this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 		this.BackColor = System.Drawing.SystemColors.Window;
-		this.ClientSize = new System.Drawing.Size(424, 240);
+		this.ClientSize = new System.Drawing.Size(360, 120);
 		this.ControlBox = false;
-		this.Controls.Add(this.loadingLabel);
-		this.Controls.Add(this.pictureBox1);
+		this.Controls.Add(this.borderPanel);
 		this.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 		this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 		this.Name = "SplashForm";
@@ -93,7 +106,7 @@ internal sealed class SplashForm : System.Windows.Forms.Form
 		this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 		this.Text = "SQL Multi Script";
 		this.Shown += new System.EventHandler(this.SplashForm_Shown);
-		((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
+		this.borderPanel.ResumeLayout(false);
 		this.ResumeLayout(false);
 
 	}
