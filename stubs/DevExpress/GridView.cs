@@ -46,6 +46,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         int lockCount;
         bool syncing;
         int hotHeader = -1;
+        bool heightsPending;
         BorderStyles borderStyle;
 
         public GridView()
@@ -398,9 +399,24 @@ namespace DevExpress.XtraGrid.Views.Grid
             AutoRowHeights();
         }
 
-        /// <summary>With RowAutoHeight, each row gets the height of its tallest (wrapped) cell text.</summary>
+        /// <summary>With RowAutoHeight, each row gets the height of its tallest (wrapped) cell text,
+        /// measured once after the changes of the current message.</summary>
         void AutoRowHeights()
         {
+            DataGridView g = this.Grid;
+            if (g == null || !this.OptionsView.RowAutoHeight || this.lockCount > 0 || this.heightsPending) return;
+            if (!g.IsHandleCreated)
+            {
+                MeasureRowHeights();
+                return;
+            }
+            this.heightsPending = true;
+            g.BeginInvoke(new MethodInvoker(MeasureRowHeights));
+        }
+
+        void MeasureRowHeights()
+        {
+            this.heightsPending = false;
             DataGridView g = this.Grid;
             if (g == null || !this.OptionsView.RowAutoHeight || this.lockCount > 0) return;
             for (int row = 0; row < g.RowCount; row++)
