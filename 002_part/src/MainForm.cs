@@ -45,11 +45,7 @@ internal sealed class MainForm : Form
 	private ToolStripMenuItem m_ExecuteMenuItem;
 	private ToolStripMenuItem m_ParseMenuItem;
 	private ToolStripMenuItem m_CancelMenuItem;
-	private ToolStripMenuItem m_ErrorModeMenuItem;
-	private ToolStripMenuItem m_ContinueMenuItem;
-	private ToolStripMenuItem m_SkipScriptMenuItem;
-	private ToolStripMenuItem m_StopDatabaseMenuItem;
-	private ToolStripMenuItem m_StopAllMenuItem;
+	private ToolStripComboBox m_ErrorModeComboBox;
 	private ToolStripMenuItem m_OptionsMenuItem;
 	private ToolStripMenuItem m_HelpTopicsMenuItem;
 	private ToolStripMenuItem m_AboutMenuItem;
@@ -63,10 +59,6 @@ internal sealed class MainForm : Form
 		this.InitializeComponent();
 
 		this.Text = AssemblyInfo.GetTitle();
-		this.m_ContinueMenuItem.Tag = ErrorMode.ContinueExecuting;
-		this.m_SkipScriptMenuItem.Tag = ErrorMode.SkipScriptOnErringDatabase;
-		this.m_StopDatabaseMenuItem.Tag = ErrorMode.StopExecutingOnErringDatabase;
-		this.m_StopAllMenuItem.Tag = ErrorMode.StopExecutingOnAllDatabases;
 
 		// The results panel shows what the engine reports. Its OnResultsReady shows messages and
 		// its OnMessagesReady shows result sets, so each event goes to the handler that does its
@@ -89,7 +81,8 @@ internal sealed class MainForm : Form
 		this.ApplyOptions();
 		this.FillScriptList();
 		this.FillDatabaseList();
-		this.ShowErrorMode();
+		// The choices are in the order of ErrorMode's values.
+		this.m_ErrorModeComboBox.SelectedIndex = (int)project.ErrorMode;
 	}
 
 	#endregion Constructors
@@ -129,25 +122,11 @@ internal sealed class MainForm : Form
 		}
 	}
 
-	private void ShowErrorMode()
+	private void ErrorModeComboBox_SelectedIndexChanged(object sender, EventArgs e)
 	{
-		ErrorMode mode = Program.CurrentProject.ErrorMode;
-		foreach (ToolStripItem item in this.m_ErrorModeMenuItem.DropDownItems)
-		{
-			ToolStripMenuItem menuItem = item as ToolStripMenuItem;
-			if (menuItem != null)
-			{
-				menuItem.Checked = menuItem.Tag is ErrorMode && (ErrorMode)menuItem.Tag == mode;
-			}
-		}
-	}
-
-	private void ErrorModeMenuItem_Click(object sender, EventArgs e)
-	{
-		ErrorMode mode = (ErrorMode)((ToolStripMenuItem)sender).Tag;
+		ErrorMode mode = (ErrorMode)this.m_ErrorModeComboBox.SelectedIndex;
 		Program.CurrentProject.ErrorMode = mode;
 		Program.Engine.ErrorMode = mode;
-		this.ShowErrorMode();
 	}
 
 	#endregion Options
@@ -228,6 +207,8 @@ internal sealed class MainForm : Form
 				item.SubItems[1].Text = "";
 				break;
 		}
+		if (script.State == ScriptRecordState.ERROR)
+			item.ToolTipText = script.ErrorText;
 		item.ForeColor = script.State == ScriptRecordState.ERROR ? Color.Red : SystemColors.WindowText;
 	}
 
@@ -622,12 +603,6 @@ internal sealed class MainForm : Form
 
 	#region Help, About and Exit
 
-	private void MainForm_HelpRequested(object sender, HelpEventArgs hlpevent)
-	{
-		ZalriLio.SQL.Controls.Help.HelpSystem.ShowHelp(this, 5000);
-		hlpevent.Handled = true;
-	}
-
 	private void HelpTopicsMenuItem_Click(object sender, EventArgs e)
 	{
 		ZalriLio.SQL.Controls.Help.HelpSystem.ShowHelp(this, 5000);
@@ -795,13 +770,9 @@ internal sealed class MainForm : Form
 		this.m_ExecuteMenuItem = NewMenuItem("m_ExecuteMenuItem", "&Execute", Keys.F5, this.ExecuteMenuItem_Click);
 		this.m_ParseMenuItem = NewMenuItem("m_ParseMenuItem", "&Parse", Keys.Control | Keys.F5, this.ParseMenuItem_Click);
 		this.m_CancelMenuItem = NewMenuItem("m_CancelMenuItem", "&Cancel", Keys.Alt | Keys.Pause, this.CancelMenuItem_Click);
-		this.m_ErrorModeMenuItem = NewMenuItem("m_ErrorModeMenuItem", "&On Error", Keys.None, null);
-		this.m_ContinueMenuItem = NewMenuItem("m_ContinueMenuItem", "&Continue executing", Keys.None, this.ErrorModeMenuItem_Click);
-		this.m_SkipScriptMenuItem = NewMenuItem("m_SkipScriptMenuItem", "&Skip to the next script on that database", Keys.None, this.ErrorModeMenuItem_Click);
-		this.m_StopDatabaseMenuItem = NewMenuItem("m_StopDatabaseMenuItem", "Stop executing on &that database", Keys.None, this.ErrorModeMenuItem_Click);
-		this.m_StopAllMenuItem = NewMenuItem("m_StopAllMenuItem", "Stop executing on &all databases", Keys.None, this.ErrorModeMenuItem_Click);
+		this.m_ErrorModeComboBox = new ToolStripComboBox();
 		this.m_OptionsMenuItem = NewMenuItem("m_OptionsMenuItem", "&Options...", Keys.None, this.OptionsMenuItem_Click);
-		this.m_HelpTopicsMenuItem = NewMenuItem("m_HelpTopicsMenuItem", "&Help Topics", Keys.None, this.HelpTopicsMenuItem_Click);
+		this.m_HelpTopicsMenuItem = NewMenuItem("m_HelpTopicsMenuItem", "&Help Topics", Keys.F1, this.HelpTopicsMenuItem_Click);
 		this.m_AboutMenuItem = NewMenuItem("m_AboutMenuItem", "&About SQL Multi Script", Keys.None, this.AboutMenuItem_Click);
 		this.m_MainMenu.SuspendLayout();
 		this.m_ToolStrip.SuspendLayout();
@@ -824,13 +795,9 @@ internal sealed class MainForm : Form
 			new ToolStripSeparator(), this.m_ExitMenuItem });
 		databasesMenu.DropDownItems.AddRange(new ToolStripItem[] {
 			this.m_AddDatabasesMenuItem, this.m_EditCredentialsMenuItem, this.m_RemoveDatabaseMenuItem });
-		this.m_ErrorModeMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
-			this.m_ContinueMenuItem, this.m_SkipScriptMenuItem, this.m_StopDatabaseMenuItem, this.m_StopAllMenuItem });
 		runMenu.DropDownItems.AddRange(new ToolStripItem[] {
-			this.m_ExecuteMenuItem, this.m_ParseMenuItem, this.m_CancelMenuItem,
-			new ToolStripSeparator(), this.m_ErrorModeMenuItem });
+			this.m_ExecuteMenuItem, this.m_ParseMenuItem, this.m_CancelMenuItem });
 		toolsMenu.DropDownItems.Add(this.m_OptionsMenuItem);
-		this.m_HelpTopicsMenuItem.ShortcutKeyDisplayString = "F1";
 		helpMenu.DropDownItems.AddRange(new ToolStripItem[] { this.m_HelpTopicsMenuItem, this.m_AboutMenuItem });
 		this.m_MainMenu.Items.AddRange(new ToolStripItem[] { fileMenu, databasesMenu, runMenu, toolsMenu, helpMenu });
 		this.m_MainMenu.Location = new System.Drawing.Point(0, 0);
@@ -846,11 +813,26 @@ internal sealed class MainForm : Form
 			NewToolButton("&Parse", this.ParseMenuItem_Click),
 			NewToolButton("&Cancel", this.CancelMenuItem_Click),
 			new ToolStripSeparator(),
+			new ToolStripLabel("On error:"),
+			this.m_ErrorModeComboBox,
+			new ToolStripSeparator(),
 			NewToolButton("&Options", this.OptionsMenuItem_Click) });
 		this.m_ToolStrip.Location = new System.Drawing.Point(0, 24);
 		this.m_ToolStrip.Name = "m_ToolStrip";
 		this.m_ToolStrip.Size = new System.Drawing.Size(984, 25);
 		this.m_ToolStrip.TabIndex = 1;
+		// 
+		// m_ErrorModeComboBox
+		// 
+		this.m_ErrorModeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
+		this.m_ErrorModeComboBox.Items.AddRange(new object[] {
+			"Continue executing",
+			"Skip to the next script on that database",
+			"Stop executing on that database",
+			"Stop executing on all databases" });
+		this.m_ErrorModeComboBox.Name = "m_ErrorModeComboBox";
+		this.m_ErrorModeComboBox.Size = new System.Drawing.Size(260, 25);
+		this.m_ErrorModeComboBox.SelectedIndexChanged += new EventHandler(this.ErrorModeComboBox_SelectedIndexChanged);
 		// 
 		// m_MainSplitContainer
 		// 
@@ -1000,7 +982,6 @@ internal sealed class MainForm : Form
 		this.Name = "MainForm";
 		this.StartPosition = FormStartPosition.CenterScreen;
 		this.Text = "SQL Multi Script";
-		this.HelpRequested += new HelpEventHandler(this.MainForm_HelpRequested);
 		this.Load += new EventHandler(this.MainForm_Load);
 		this.FormClosing += new FormClosingEventHandler(this.MainForm_FormClosing);
 		this.m_MainMenu.ResumeLayout(false);
