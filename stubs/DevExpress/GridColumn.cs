@@ -30,9 +30,8 @@ namespace DevExpress.XtraGrid.Columns
         int width = 75, minWidth = 20;
         RepositoryItem columnEdit;
 
-        // Before the column joins a view its place is kept here; once hidden, the place it had.
+        // Before the column joins a view its place is kept here.
         internal int PendingIndex = -1;
-        internal int LastVisibleIndex = -1;
 
         public GridColumn()
         {
@@ -77,20 +76,19 @@ namespace DevExpress.XtraGrid.Columns
                 }
                 else
                 {
-                    if (value < 0 && this.PendingIndex >= 0) this.LastVisibleIndex = this.PendingIndex;
                     this.PendingIndex = value < 0 ? -1 : value;
                 }
             }
         }
 
-        /// <summary>Showing a hidden column puts it back where it was last shown, or last.</summary>
+        /// <summary>Showing a hidden column puts it among the shown ones in the order of the view's Columns.</summary>
         public bool Visible
         {
             get { return this.VisibleIndex >= 0; }
             set
             {
                 if (value == this.Visible) return;
-                this.VisibleIndex = value ? (this.LastVisibleIndex >= 0 ? this.LastVisibleIndex : Int32.MaxValue) : -1;
+                this.VisibleIndex = !value ? -1 : this.View != null ? this.View.GetNaturalIndex(this) : Int32.MaxValue;
             }
         }
 

@@ -223,11 +223,18 @@ namespace DevExpress.XtraGrid.Views.Grid
             return this.visibleColumns.IndexOf(column);
         }
 
+        /// <summary>The place before the first shown column that follows this one in Columns.</summary>
+        internal int GetNaturalIndex(GridColumn column)
+        {
+            for (int i = this.Columns.IndexOf(column) + 1; i < this.Columns.Count; i++)
+                if (this.visibleColumns.Contains(this.Columns[i])) return this.visibleColumns.IndexOf(this.Columns[i]);
+            return this.visibleColumns.Count;
+        }
+
         internal void SetVisibleIndex(GridColumn column, int index)
         {
             int old = this.visibleColumns.IndexOf(column);
             if (old >= 0) this.visibleColumns.RemoveAt(old);
-            if (index < 0 && old >= 0) column.LastVisibleIndex = old;
             if (index >= 0) this.visibleColumns.Insert(Math.Min(index, this.visibleColumns.Count), column);
             if (old != this.visibleColumns.IndexOf(column)) SyncAll();
         }

@@ -96,7 +96,9 @@ public class ResultsPanelGridTests : IDisposable
 
 	private void ShowResultTab(DataTable rows)
 	{
-		m_Panel.OnResultSetsReady(m_Engine, new List<ResultSetInfo> { new ResultSetInfo { fetchId = 3, script = m_Script, batchNo = 0, dataSetNo = 0 } });
+		m_Panel.OnResultSetsReady(m_Engine, new List<ResultSetInfo> {
+			new ResultSetInfo { fetchId = 3, script = m_Script, batchNo = 0, dataSetNo = 0 },
+			new ResultSetInfo { fetchId = 3, script = m_Script, batchNo = 0, dataSetNo = 1 } });
 		m_Panel.OnMessagesReady(m_Engine, rows);
 		Application.DoEvents();
 	}
@@ -201,8 +203,14 @@ public class ResultsPanelGridTests : IDisposable
 		Assert.Equal(30000, grid.Columns[2].Width);
 		grid.Columns[2].Width = 180;
 
-		ShowMessages();
-		Field<TabControl>("resultsTabControl").SelectedIndex = 1;
+		// Left with the database columns hidden, the tab keeps them in place for when they show.
+		CheckBox includeDatabase = Field<CheckBox>("chkDB");
+		TabControl tabs = Field<TabControl>("resultsTabControl");
+		includeDatabase.Checked = false;
+		tabs.SelectedIndex = 2;
+		m_Panel.OnMessagesReady(m_Engine, Totals(1, 2));
+		includeDatabase.Checked = true;
+		tabs.SelectedIndex = 1;
 		m_Panel.OnMessagesReady(m_Engine, Totals(43, 8));
 		Application.DoEvents();
 
