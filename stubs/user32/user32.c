@@ -38,6 +38,7 @@
  */
 
 #include <dlfcn.h>
+#include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -64,35 +65,38 @@ static int (*pXFlush)(void *);
 
 static void *winforms_display(void);
 
+static pthread_mutex_t init_lock = PTHREAD_MUTEX_INITIALIZER;
+
 /* The X display: the connection of Mono's WinForms itself, so what is drawn here is ordered with
    what WinForms draws; a connection of our own (DISPLAY) when WinForms has none; else NULL. */
 static void *display(void)
 {
-    static int loaded;
+    static int tried, loaded;
     void *lib;
 
-    if (x11_display)
-        return x11_display;
-
-    if (!loaded)
+    pthread_mutex_lock(&init_lock);
+    if (!tried)
     {
+        tried = 1;
         lib = dlopen("libX11.so.6", RTLD_NOW);
-        if (!lib)
-            return NULL;
-        pXOpenDisplay = (void *(*)(const char *))dlsym(lib, "XOpenDisplay");
-        pXQueryTree = (int (*)(void *, XWindow, XWindow *, XWindow *, XWindow **, unsigned int *))dlsym(lib, "XQueryTree");
-        pXTranslateCoordinates = (int (*)(void *, XWindow, XWindow, int, int, int *, int *, XWindow *))dlsym(lib, "XTranslateCoordinates");
-        pXDefaultRootWindow = (XWindow (*)(void *))dlsym(lib, "XDefaultRootWindow");
-        pXFree = (int (*)(void *))dlsym(lib, "XFree");
-        pXFlush = (int (*)(void *))dlsym(lib, "XFlush");
-        if (!pXOpenDisplay || !pXQueryTree || !pXTranslateCoordinates || !pXDefaultRootWindow || !pXFree || !pXFlush)
-            return NULL;
-        loaded = 1;
+        if (lib)
+        {
+            pXOpenDisplay = (void *(*)(const char *))dlsym(lib, "XOpenDisplay");
+            pXQueryTree = (int (*)(void *, XWindow, XWindow *, XWindow *, XWindow **, unsigned int *))dlsym(lib, "XQueryTree");
+            pXTranslateCoordinates = (int (*)(void *, XWindow, XWindow, int, int, int *, int *, XWindow *))dlsym(lib, "XTranslateCoordinates");
+            pXDefaultRootWindow = (XWindow (*)(void *))dlsym(lib, "XDefaultRootWindow");
+            pXFree = (int (*)(void *))dlsym(lib, "XFree");
+            pXFlush = (int (*)(void *))dlsym(lib, "XFlush");
+            loaded = pXOpenDisplay && pXQueryTree && pXTranslateCoordinates && pXDefaultRootWindow && pXFree && pXFlush;
+        }
     }
-
-    x11_display = winforms_display();
-    if (!x11_display)
-        x11_display = pXOpenDisplay(NULL);
+    if (!x11_display && loaded)
+    {
+        x11_display = winforms_display();
+        if (!x11_display)
+            x11_display = pXOpenDisplay(NULL);
+    }
+    pthread_mutex_unlock(&init_lock);
     return x11_display;
 }
 
@@ -122,18 +126,25 @@ static int (*pGdipDisposeImage)(void *);
 
 static int gdiplus(void)
 {
-    static int loaded = -1;
+    static int tried, loaded;
     void *lib;
 
-    if (loaded >= 0)
+    pthread_mutex_lock(&init_lock);
+    if (tried)
+    {
+        pthread_mutex_unlock(&init_lock);
         return loaded;
-    loaded = 0;
+    }
+    tried = 1;
 
     lib = dlopen("libgdiplus.so.0", RTLD_NOW);
     if (!lib)
         lib = dlopen("libgdiplus.so", RTLD_NOW);
     if (!lib)
+    {
+        pthread_mutex_unlock(&init_lock);
         return 0;
+    }
     pGdipCreateFromXDrawable = (int (*)(XWindow, void *, void **))dlsym(lib, "GdipCreateFromXDrawable_linux");
     pGdipCreateBitmapFromScan0 = (int (*)(int, int, int, int, unsigned char *, void **))dlsym(lib, "GdipCreateBitmapFromScan0");
     pGdipGetImageGraphicsContext = (int (*)(void *, void **))dlsym(lib, "GdipGetImageGraphicsContext");
@@ -141,10 +152,13 @@ static int gdiplus(void)
     pGdipDisposeImage = (int (*)(void *))dlsym(lib, "GdipDisposeImage");
     loaded = pGdipCreateFromXDrawable && pGdipCreateBitmapFromScan0 && pGdipGetImageGraphicsContext
              && pGdipDeleteGraphics && pGdipDisposeImage;
+    pthread_mutex_unlock(&init_lock);
     return loaded;
 }
 
-/* The device contexts handed out and not yet released. */
+/* The device contexts handed out and not yet released; WinForms may paint on several threads. */
+static pthread_mutex_t dcs_lock = PTHREAD_MUTEX_INITIALIZER;
+
 struct dc
 {
     HDC hdc;
@@ -187,21 +201,31 @@ HDC GetWindowDC(HWND hWnd)
     }
     entry->hdc = graphics;
     entry->bitmap = bitmap;
+    pthread_mutex_lock(&dcs_lock);
     entry->next = dcs;
     dcs = entry;
+    pthread_mutex_unlock(&dcs_lock);
     return graphics;
 }
 
 int ReleaseDC(HWND hWnd, HDC hDC)
 {
-    struct dc **link, *entry;
+    struct dc **link, *entry = NULL;
 
+    pthread_mutex_lock(&dcs_lock);
     for (link = &dcs; *link; link = &(*link)->next)
     {
-        if ((*link)->hdc != hDC)
-            continue;
-        entry = *link;
-        *link = entry->next;
+        if ((*link)->hdc == hDC)
+        {
+            entry = *link;
+            *link = entry->next;
+            break;
+        }
+    }
+    pthread_mutex_unlock(&dcs_lock);
+
+    if (entry)
+    {
         pGdipDeleteGraphics(entry->hdc);
         if (entry->bitmap)
             pGdipDisposeImage(entry->bitmap);
