@@ -41,7 +41,6 @@
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
-#include <string.h>
 
 typedef void *HWND;
 typedef void *HDC;
