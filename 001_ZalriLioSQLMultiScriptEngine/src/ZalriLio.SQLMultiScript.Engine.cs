@@ -86,6 +86,10 @@ namespace ZalriLio.SQLMultiScript.Engine
                     }
                 }
             }
+            catch (PlatformNotSupportedException)
+            {
+                // The platform has no file ACLs to read; the read-only attribute above still counts.
+            }
             catch (Exception ex)
             {
                 // On load failure contents stay null, so Text returns an empty string and the
@@ -290,6 +294,10 @@ namespace ZalriLio.SQLMultiScript.Engine
                         }
                     }
                 }
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // The platform has no file ACLs to read; the read-only attribute above still counts.
             }
             catch (Exception ex)
             {
