@@ -62,7 +62,7 @@ internal sealed class MainForm : Form
 
 		// The results panel shows what the engine reports. Its OnResultsReady shows messages and
 		// its OnMessagesReady shows result sets, so each event goes to the handler that does its
-		// work.
+		// work. Running out of disk space or memory for results cancels the run with a warning.
 		ZalriLio.SQLMultiScript.Engine.Engine engine = Program.Engine;
 		engine.FetchingScripts += new ZalriLio.SQLMultiScript.Engine.Engine.FetchingScriptsHandler(this.m_ResultsPanel.OnFetching);
 		engine.FetchedScript += new ZalriLio.SQLMultiScript.Engine.Engine.ScriptFetchedHandler(this.m_ResultsPanel.OnFetched);
@@ -70,7 +70,7 @@ internal sealed class MainForm : Form
 		engine.DataSetRetrived += new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnMessagesReady);
 		engine.MessagesRetrived += new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnResultsReady);
 		engine.OutOfSpaceError += new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.m_ResultsPanel.OnFetchCancelRequested);
-		engine.ResultsOutOfMemError += new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.Engine_ResultsOutOfMemError);
+		engine.ResultsOutOfMemError += new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.m_ResultsPanel.OnFetchCancelRequested);
 
 		Project project = Program.CurrentProject;
 		if (project.DatabaseList == null)
@@ -589,11 +589,6 @@ internal sealed class MainForm : Form
 		Program.Engine.CancelCurrentFetchs();
 	}
 
-	private void Engine_ResultsOutOfMemError(object sender, string message)
-	{
-		this.BeginInvoke(new MethodInvoker(delegate { this.ShowError(message); }));
-	}
-
 	private void ShowError(string message)
 	{
 		AssemblyInfo.ShowMessage(message, this.Text);
@@ -702,7 +697,7 @@ internal sealed class MainForm : Form
 				engine.DataSetRetrived -= new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnMessagesReady);
 				engine.MessagesRetrived -= new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnResultsReady);
 				engine.OutOfSpaceError -= new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.m_ResultsPanel.OnFetchCancelRequested);
-				engine.ResultsOutOfMemError -= new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.Engine_ResultsOutOfMemError);
+				engine.ResultsOutOfMemError -= new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.m_ResultsPanel.OnFetchCancelRequested);
 			}
 			if (components != null)
 				components.Dispose();

@@ -23,6 +23,8 @@ public sealed class MainFormTests : IDisposable
 
 		project = new Project();
 		project.Filename = Path.Combine(folder, "Project.sms");
+		project.Options.UseParallelExecution = false;
+		project.Options.ExecutionTimeout = 42;
 		project.Scripts.Add(new ScriptRecord("one.sql"));
 		project.Scripts.Add(new ScriptRecord("two.sql"));
 		project.Scripts[0].Text = "select 1";
@@ -97,12 +99,42 @@ public sealed class MainFormTests : IDisposable
 	{
 		int fetches = 0;
 		engine.FetchingScripts += delegate { fetches++; };
-		List<string> shown = new List<string>();
+		List<string> shown = WhileDialogsAnswered(delegate { MenuItem("m_ExecuteMenuItem").PerformClick(); },
+			delegate(Form dialog) { dialog.Close(); });
 
-		// The message box is modal; a timer running inside its loop reads and closes it.
-		Timer closer = new Timer();
-		closer.Interval = 50;
-		closer.Tick += delegate
+		Assert.Equal(new[] { "No licence found, or trial expired" }, shown);
+		Assert.Equal(0, fetches);
+	}
+
+	[Fact]
+	public void TheProjectsOptionsAreGivenToTheEngineAtStart()
+	{
+		Assert.Equal(42, engine.CmdTimeout);
+		Assert.Equal(1, engine.FetchThreadCount);
+	}
+
+	[Fact]
+	public void ClosingOffersTheModifiedScriptsAndSavesTheProject()
+	{
+		List<string> shown = WhileDialogsAnswered(delegate { form.Close(); }, delegate(Form dialog)
+		{
+			// Don't Save
+			((Button)dialog.GetType().GetField("m_SaveNone", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+		});
+
+		Assert.Equal(new[] { "one.sql, two.sql" }, shown);
+		Assert.True(File.Exists(project.Filename));
+	}
+
+	/// <summary>
+	/// Runs action while a timer answers each modal dialog it opens, and returns what they showed.
+	/// </summary>
+	private List<string> WhileDialogsAnswered(MethodInvoker action, Action<Form> answer)
+	{
+		List<string> shown = new List<string>();
+		Timer timer = new Timer();
+		timer.Interval = 50;
+		timer.Tick += delegate
 		{
 			List<Form> open = new List<Form>();
 			foreach (Form other in Application.OpenForms)
@@ -111,23 +143,24 @@ public sealed class MainFormTests : IDisposable
 			foreach (Form other in open)
 			{
 				shown.Add(MessageText(other));
-				other.Close();
+				answer(other);
 			}
 		};
-		closer.Start();
-		MenuItem("m_ExecuteMenuItem").PerformClick();
-		closer.Stop();
-
-		Assert.Equal(new[] { "No licence found, or trial expired" }, shown);
-		Assert.Equal(0, fetches);
+		timer.Start();
+		action();
+		timer.Stop();
+		return shown;
 	}
 
 	/// <summary>
-	/// The text of a message box form.
+	/// The text of a message box, or the files a multi-save form lists.
 	/// </summary>
-	private static string MessageText(Form messageBox)
+	private static string MessageText(Form dialog)
 	{
-		FieldInfo text = messageBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-		return text != null ? (string)text.GetValue(messageBox) : messageBox.Text;
+		MultiSaveForm saveForm = dialog as MultiSaveForm;
+		if (saveForm != null)
+			return String.Join(", ", saveForm.GetScriptPaths());
+		FieldInfo text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+		return text != null ? (string)text.GetValue(dialog) : dialog.Text;
 	}
 }
