@@ -195,7 +195,7 @@ sealed internal class MultiSaveForm : Form
 		// Returns OK with nothing checked, so GetSelectedScripts yields an empty list. Setting
 		// DialogResult on a modal form is enough to close it.
 		this.DialogResult = System.Windows.Forms.DialogResult.OK;
-		foreach (int index in m_CheckedListBox.CheckedIndices)
+		foreach (int index in GetCheckedIndices())
 		{
 			m_CheckedListBox.SetItemChecked(index, false);
 		}
