@@ -9,8 +9,6 @@ namespace DevExpress.Utils
     public class AppearanceOptions
     {
         public bool UseBackColor { get; set; }
-        public bool UseForeColor { get; set; }
-        public bool UseFont { get; set; }
     }
 
     public class TextOptions
@@ -47,13 +45,13 @@ namespace DevExpress.Utils
         public Font Font
         {
             get { return this.font; }
-            set { this.font = value; this.Options.UseFont = value != null; OnChanged(); }
+            set { this.font = value; OnChanged(); }
         }
 
         public Color ForeColor
         {
             get { return this.foreColor; }
-            set { this.foreColor = value; this.Options.UseForeColor = !value.IsEmpty; OnChanged(); }
+            set { this.foreColor = value; OnChanged(); }
         }
 
         public Color BackColor

@@ -6,7 +6,7 @@ using System.Drawing;
 
 namespace DevExpress.LookAndFeel
 {
-    public enum LookAndFeelStyle { Flat, UltraFlat, Style3D, Office2003, Skin }
+    public enum LookAndFeelStyle { Flat, Style3D }
 
     /// <summary>Look-and-feel settings of a grid control; the WinForms grid keeps its own look.</summary>
     public class UserLookAndFeel
@@ -19,39 +19,39 @@ namespace DevExpress.LookAndFeel
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum BorderStyles { Default, NoBorder, Simple, Flat, HotFlat, UltraFlat, Style3D, Office2003 }
+    public enum BorderStyles { Default, NoBorder }
 }
 
 namespace DevExpress.Utils
 {
-    public enum VertAlignment { Default, Top, Center, Bottom }
+    public enum VertAlignment { Default, Top }
 }
 
 namespace DevExpress.Utils.Drawing
 {
-    /// <summary>The drawing state of a header: Hot while the mouse is over it, Pressed while a button is down on it.</summary>
-    public enum ObjectState { Normal, Hot, Pressed, Disabled, Selected }
+    /// <summary>The drawing state of a header: Hot while the mouse is over it.</summary>
+    public enum ObjectState { Normal, Hot }
 }
 
 namespace DevExpress.Data
 {
-    public enum ColumnSortOrder { None, Ascending, Descending }
-    public enum UnboundColumnType { Bound, Integer, Decimal, DateTime, String, Boolean, Object }
+    public enum ColumnSortOrder { None, Ascending }
+    public enum UnboundColumnType { Bound, String }
 }
 
 namespace DevExpress.XtraGrid
 {
     /// <summary>What a column is sorted by; this grid always sorts by the cell value.</summary>
-    public enum ColumnSortMode { Default, Value, DisplayText, Custom }
+    public enum ColumnSortMode { Default, Value }
 }
 
 namespace DevExpress.XtraGrid.Columns
 {
-    public enum FixedStyle { None, Left, Right }
+    public enum FixedStyle { None, Left }
 }
 
 namespace DevExpress.XtraGrid.Views.Grid
 {
     public enum GridMultiSelectMode { RowSelect, CellSelect }
-    public enum DrawFocusRectStyle { None, CellFocus, RowFocus }
+    public enum DrawFocusRectStyle { CellFocus, None }
 }

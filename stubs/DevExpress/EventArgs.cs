@@ -17,33 +17,29 @@ namespace DevExpress.XtraGrid.Views.Base
     /// <summary>A cell of a row that is being given a new value.</summary>
     public class CellValueChangedEventArgs : EventArgs
     {
-        public CellValueChangedEventArgs(int rowHandle, GridColumn column, object value)
+        public CellValueChangedEventArgs(int rowHandle, object value)
         {
             this.RowHandle = rowHandle;
-            this.Column = column;
             this.Value = value;
         }
 
         public int RowHandle { get; private set; }
-        public GridColumn Column { get; private set; }
         public object Value { get; private set; }
     }
 
     /// <summary>A cell about to be drawn; a handler that draws it itself sets Handled.</summary>
     public class RowCellCustomDrawEventArgs : EventArgs
     {
-        public RowCellCustomDrawEventArgs(Graphics graphics, Rectangle bounds, int rowHandle, GridColumn column, object cellValue)
+        public RowCellCustomDrawEventArgs(Graphics graphics, Rectangle bounds, GridColumn column, object cellValue)
         {
             this.Graphics = graphics;
             this.Bounds = bounds;
-            this.RowHandle = rowHandle;
             this.Column = column;
             this.CellValue = cellValue;
         }
 
         public Graphics Graphics { get; private set; }
         public Rectangle Bounds { get; private set; }
-        public int RowHandle { get; private set; }
         public GridColumn Column { get; private set; }
         public object CellValue { get; private set; }
         public bool Handled { get; set; }
@@ -61,13 +57,6 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
     /// <summary>What a column header is drawn with.</summary>
     public class GridColumnInfoArgs
     {
-        public GridColumnInfoArgs(GridColumn column, ObjectState state)
-        {
-            this.Column = column;
-            this.State = state;
-        }
-
-        public GridColumn Column { get; private set; }
         public ObjectState State { get; set; }
     }
 }
@@ -95,18 +84,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     /// <summary>A column header about to be drawn.</summary>
     public class ColumnHeaderCustomDrawEventArgs : EventArgs
     {
-        public ColumnHeaderCustomDrawEventArgs(Graphics graphics, Rectangle bounds, GridColumn column, GridColumnInfoArgs info)
-        {
-            this.Graphics = graphics;
-            this.Bounds = bounds;
-            this.Column = column;
-            this.Info = info;
-        }
-
-        public Graphics Graphics { get; private set; }
-        public Rectangle Bounds { get; private set; }
-        public GridColumn Column { get; private set; }
+        public ColumnHeaderCustomDrawEventArgs(GridColumnInfoArgs info) { this.Info = info; }
         public GridColumnInfoArgs Info { get; private set; }
-        public bool Handled { get; set; }
     }
 }

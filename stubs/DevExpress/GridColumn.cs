@@ -165,11 +165,6 @@ namespace DevExpress.XtraGrid.Columns
             base.ClearItems();
             foreach (GridColumn c in items) this.view.OnColumnRemoved(c);
         }
-
-        protected override void SetItem(int index, GridColumn item)
-        {
-            throw new NotSupportedException();
-        }
     }
 
     /// <summary>Sort the view's rows by a column.</summary>
@@ -198,7 +193,5 @@ namespace DevExpress.XtraGrid.Columns
         }
 
         protected override void InsertItem(int index, GridColumnSortInfo item) { base.InsertItem(index, item); this.changed(); }
-        protected override void RemoveItem(int index) { base.RemoveItem(index); this.changed(); }
-        protected override void ClearItems() { base.ClearItems(); this.changed(); }
     }
 }

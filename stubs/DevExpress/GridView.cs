@@ -190,17 +190,16 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             int count = this.list == null ? 0 : this.list.Count;
             var map = Enumerable.Range(0, count).ToList();
-            var sorts = this.SortInfo.Where(s => s.SortOrder != ColumnSortOrder.None && FindProperty(s.Column) != null)
-                                     .Select(s => new { Property = FindProperty(s.Column), Sign = s.SortOrder == ColumnSortOrder.Descending ? -1 : 1 })
-                                     .ToList();
+            var sorts = this.SortInfo.Where(s => s.SortOrder == ColumnSortOrder.Ascending && FindProperty(s.Column) != null)
+                                     .Select(s => FindProperty(s.Column)).ToList();
             if (sorts.Count > 0)
             {
                 map.Sort((a, b) =>
                 {
-                    foreach (var s in sorts)
+                    foreach (PropertyDescriptor p in sorts)
                     {
-                        int c = CompareValues(s.Property.GetValue(this.list[a]), s.Property.GetValue(this.list[b]));
-                        if (c != 0) return s.Sign * c;
+                        int c = CompareValues(p.GetValue(this.list[a]), p.GetValue(this.list[b]));
+                        if (c != 0) return c;
                     }
                     return a.CompareTo(b);
                 });
@@ -386,7 +385,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             var style = new DataGridViewCellStyle();
             if (column.AppearanceCell.Font != null) style.Font = column.AppearanceCell.Font;
             if (column.AppearanceCell.TextOptions.VAlignment == VertAlignment.Top) style.Alignment = DataGridViewContentAlignment.TopLeft;
-            else if (column.AppearanceCell.TextOptions.VAlignment == VertAlignment.Bottom) style.Alignment = DataGridViewContentAlignment.BottomLeft;
             if (WordWraps(column)) style.WrapMode = DataGridViewTriState.True;
             c.DefaultCellStyle = style;
             this.syncing = wasSyncing;
@@ -489,12 +487,10 @@ namespace DevExpress.XtraGrid.Views.Grid
                 e.FormattingApplied = true;
             }
             if (this.RowCellStyle == null) return;
-            var appearance = new AppearanceObject { ForeColor = e.CellStyle.ForeColor, BackColor = e.CellStyle.BackColor };
+            var appearance = new AppearanceObject { ForeColor = e.CellStyle.ForeColor };
             this.RowCellStyle(this, new RowCellStyleEventArgs(e.RowIndex, ColumnAt(e.ColumnIndex), appearance));
             if (appearance.ForeColor != e.CellStyle.ForeColor)
                 e.CellStyle.ForeColor = e.CellStyle.SelectionForeColor = appearance.ForeColor;
-            if (appearance.BackColor != e.CellStyle.BackColor)
-                e.CellStyle.BackColor = appearance.BackColor;
         }
 
         void Grid_CellPainting(object sender, DataGridViewCellPaintingEventArgs e)
@@ -503,23 +499,22 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (column == null) return;
             if (e.RowIndex < 0)
             {
-                var info = new GridColumnInfoArgs(column, e.ColumnIndex == this.hotHeader ? ObjectState.Hot : ObjectState.Normal);
-                var args = new ColumnHeaderCustomDrawEventArgs(e.Graphics, e.CellBounds, column, info);
-                if (this.CustomDrawColumnHeader != null) this.CustomDrawColumnHeader(this, args);
-                if (!args.Handled && info.State != ObjectState.Normal)
+                // A hot header is drawn tinted unless a handler sets it back to Normal.
+                var info = new GridColumnInfoArgs { State = e.ColumnIndex == this.hotHeader ? ObjectState.Hot : ObjectState.Normal };
+                if (this.CustomDrawColumnHeader != null) this.CustomDrawColumnHeader(this, new ColumnHeaderCustomDrawEventArgs(info));
+                if (info.State == ObjectState.Hot)
                 {
                     e.PaintBackground(e.CellBounds, false);
                     using (var brush = new SolidBrush(Color.FromArgb(64, SystemColors.Highlight)))
                         e.Graphics.FillRectangle(brush, e.CellBounds);
                     e.PaintContent(e.CellBounds);
-                    args.Handled = true;
+                    e.Handled = true;
                 }
-                e.Handled = args.Handled;
             }
             else if (this.CustomDrawCell != null)
             {
                 e.PaintBackground(e.CellBounds, (e.State & DataGridViewElementStates.Selected) != 0);
-                var args = new RowCellCustomDrawEventArgs(e.Graphics, e.CellBounds, e.RowIndex, column, GetRowCellValue(e.RowIndex, column));
+                var args = new RowCellCustomDrawEventArgs(e.Graphics, e.CellBounds, column, GetRowCellValue(e.RowIndex, column));
                 this.CustomDrawCell(this, args);
                 e.Handled = args.Handled;
             }
@@ -548,7 +543,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 return;
             object newValue = !true.Equals(GetRowCellValue(e.RowIndex, column));
             if (this.CellValueChanging != null)
-                this.CellValueChanging(this, new CellValueChangedEventArgs(e.RowIndex, column, newValue));
+                this.CellValueChanging(this, new CellValueChangedEventArgs(e.RowIndex, newValue));
             PropertyDescriptor p = FindProperty(column);
             object row = GetRow(e.RowIndex);
             if (p != null && row != null && !p.IsReadOnly) p.SetValue(row, newValue);
