@@ -528,10 +528,11 @@ internal sealed class ResultsPanel : UserControl
         {
             // Server and database columns are made visible before saving. Otherwise their
             // chkDB-hidden state would be stored and come back on restore. Column 1 is forced only
-            // on result tabs, because on the messages tab it is the hidden TYPE column.
+            // when it is the database column of a result set (the tab has already switched here, so
+            // the columns tell which data is saved); on messages it is the hidden TYPE column.
             this.dataGridView.Columns[0].Visible = true;
 
-            if (this.resultsTabControl.SelectedIndex != 0 && this.dataGridView.Columns.Count > 1)
+            if (this.dataGridView.Columns.Count > 1 && this.dataGridView.Columns[1].FieldName == "DATABASE_NAME")
             {
                 this.dataGridView.Columns[1].Visible = true;
             }
