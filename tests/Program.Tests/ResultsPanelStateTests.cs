@@ -35,6 +35,7 @@ public class ResultsPanelStateTests : IDisposable
 		m_Form.Dispose();
 		m_Engine.Dispose();
 		SetStatic("m_Engine", null);
+		SetStatic("m_CurrentProject", null);
 		File.Delete(m_TempFile);
 	}
 
