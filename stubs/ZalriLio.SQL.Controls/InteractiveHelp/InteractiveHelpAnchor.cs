@@ -66,7 +66,11 @@ namespace ZalriLio.SQL.Controls.InteractiveHelp
 
             this.toolTip.Hide(this);
             HelpBox box = new HelpBox(this.helpText, this.formTitleColor);
-            box.Location = PointToScreen(new Point(Width, Height));
+            // Below right of the icon, moved back onto the screen when it would go past an edge.
+            Point corner = PointToScreen(new Point(Width, Height));
+            Rectangle area = Screen.FromControl(this).WorkingArea;
+            box.Location = new Point(Math.Max(area.Left, Math.Min(corner.X, area.Right - box.Width)),
+                Math.Max(area.Top, Math.Min(corner.Y, area.Bottom - box.Height)));
             box.Show(FindForm());
         }
 
