@@ -14,7 +14,7 @@ namespace ZalriLio.SQL.Controls
     public class SaveFileDialogWithEncoding : Component
     {
         // In the order of EncodingType's values.
-        private static readonly string[] EncodingNames = { "ASCII", "UTF-8", "UTF-8 with BOM", "Unicode (UTF-16)" };
+        private static readonly string[] EncodingNames = { "UTF-8", "UTF-8 with BOM", "Unicode (UTF-16)", "ASCII" };
 
         private string fileName = String.Empty;
         private string initialDirectory = String.Empty;

@@ -112,7 +112,7 @@ public sealed class ProjectFileTests : IDisposable
 
         Assert.Equal(new[] { "select 1", "select 2" }, loaded.Scripts.Select(s => s.Text));
         Assert.Equal(new[] { true, false }, loaded.Scripts.Select(s => s.Selected));
-        Assert.Equal(EncodingType.ASCII, loaded.Scripts[0].EncodingType);
+        Assert.Equal(EncodingType.UTF8, loaded.Scripts[0].EncodingType);
 
         Database d1 = loaded.DatabaseList[0], d2 = loaded.DatabaseList[1], d3 = loaded.DatabaseList[2], d4 = loaded.DatabaseList[3];
         Assert.True(d1.RequiresLogin);

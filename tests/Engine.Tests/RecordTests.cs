@@ -42,6 +42,14 @@ namespace Engine.Tests
                 Assert.Equal(bytes, BitConverter.ToString(File.ReadAllBytes(Path.Combine(folder, "saved.sql"))));
                 Assert.Equal(ScriptRecordState.SAVED, script.State);
                 Assert.False(script.Modified);
+
+                // A script opened from that file and saved again keeps every character.
+                ScriptRecord opened = new ScriptRecord("saved.sql", folder);
+                Assert.Equal(ScriptRecordState.SAVED, opened.State);
+                string text = opened.Text + "\u20ac";
+                opened.Text = text;
+                opened.Save();
+                Assert.Equal(text, File.ReadAllText(Path.Combine(folder, "saved.sql")));
             }
             finally
             {
