@@ -321,14 +321,13 @@ internal sealed class ResultsPanel : UserControl
     {
         // Backslash must be escaped first. Done later, it would double the backslashes added by
         // the other replacements, so "{" would become "\\{" instead of "\{".
+        // "~", "-" and "_" are plain text in RTF; their escaped forms are a non-breaking space, an
+        // optional hyphen and a non-breaking hyphen, so they are left as they are.
         return text.Replace("\\", "\\\\")
                    .Replace("\n", "\\\n")
                    .Replace("\t", "\\tab ")
                    .Replace("{", "\\{")
-                   .Replace("}", "\\}")
-                   .Replace("~", "\\~")
-                   .Replace("-", "\\-")
-                   .Replace("_", "\\_");
+                   .Replace("}", "\\}");
     }
     #endregion
 

@@ -218,4 +218,19 @@ public class ResultsPanelGridTests : IDisposable
 		Assert.Equal(180, grid.Columns[2].Width);
 		Assert.Equal("43", grid[2, 0].FormattedValue);
 	}
+
+	[Fact]
+	public void TextViewShowsMessagesAsWritten()
+	{
+		Program.CurrentProject.Options.DisplayFormat = DisplayFormat.Text;
+		DataTable messages = new DataTable();
+		messages.Columns.Add("DB");
+		messages.Columns.Add("TYPE");
+		messages.Columns.Add("MESSAGE");
+		messages.Rows.Add("127.0.0.1,14330.Sales", "error", "Invalid object name 'my_table' (x-y ~z).");
+		m_Panel.OnResultsReady(m_Engine, messages);
+		Application.DoEvents();
+
+		Assert.Contains("Invalid object name 'my_table' (x-y ~z).", Field<RichTextBox>("resultsTextBox").Text);
+	}
 }
