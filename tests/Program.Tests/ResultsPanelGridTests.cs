@@ -17,49 +17,18 @@ using ZalriLio.SQLMultiScript.Engine;
 /// The results panel's grids as a user sees and uses them: the merged result table, the message
 /// list, the database list's ticks, copy and the per-tab column layout.
 /// </summary>
-public class ResultsPanelGridTests : IDisposable
+public class ResultsPanelGridTests : ResultsPanelFixture
 {
-	private readonly string m_TempFile = Path.Combine(Path.GetTempPath(), "ResultsPanelGridTests-" + Guid.NewGuid() + ".db3");
-	private readonly Engine m_Engine;
-	private readonly Form m_Form = new Form { Size = new Size(1000, 700) };
-	private readonly ResultsPanel m_Panel = new ResultsPanel();
 	private readonly ScriptRecord m_Script = new ScriptRecord("Script1.sql");
 	private readonly Database m_Sales = new Database("Sales", new Server("127.0.0.1,14330"));
 	private readonly Database m_Stock = new Database("Stock", new Server("127.0.0.1,14330"));
 
 	public ResultsPanelGridTests()
 	{
-		// The panel reads Program.Engine and Program.CurrentProject, which Program.Main sets up.
-		m_Engine = new Engine(m_TempFile);
-		SetStatic("m_Engine", m_Engine);
-		SetStatic("m_CurrentProject", new Project());
-		m_Panel.Dock = DockStyle.Fill;
-		m_Form.Controls.Add(m_Panel);
-		m_Form.Show();
-		Application.DoEvents();
-
 		// Stock finishes first, so the list holds Stock, Sales and the grid shows it sorted by name.
 		m_Panel.OnFetching(m_Engine, new FetchingEventArgs { Scripts = new List<ScriptRecord> { m_Script }, FetchID = 3, NumDB = 2 });
 		m_Panel.OnFetched(m_Engine, new FetchedEventArgs { FetchID = 3, db = m_Stock, script = m_Script, result = FetchResult.Success });
 		m_Panel.OnFetched(m_Engine, new FetchedEventArgs { FetchID = 3, db = m_Sales, script = m_Script, result = FetchResult.Success });
-	}
-
-	public void Dispose()
-	{
-		m_Form.Dispose();
-		m_Engine.Dispose();
-		SetStatic("m_Engine", null);
-		File.Delete(m_TempFile);
-	}
-
-	private static void SetStatic(string name, object value)
-	{
-		typeof(Program).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-	}
-
-	private T Field<T>(string name)
-	{
-		return (T) typeof(ResultsPanel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Panel);
 	}
 
 	/// <summary>The grid the user sees inside a grid control.</summary>

@@ -11,44 +11,8 @@ using ZalriLio.SQLMultiScript.Engine;
 /// <summary>
 /// The results panel driven through its engine handlers, the way the engine raises them.
 /// </summary>
-public class ResultsPanelStateTests : IDisposable
+public class ResultsPanelStateTests : ResultsPanelFixture
 {
-	private readonly string m_TempFile = Path.Combine(Path.GetTempPath(), "ResultsPanelStateTests-" + Guid.NewGuid() + ".db3");
-	private readonly Engine m_Engine;
-	private readonly Form m_Form = new Form();
-	private readonly ResultsPanel m_Panel = new ResultsPanel();
-
-	public ResultsPanelStateTests()
-	{
-		// The panel reads Program.Engine and Program.CurrentProject, which Program.Main sets up.
-		m_Engine = new Engine(m_TempFile);
-		SetStatic("m_Engine", m_Engine);
-		SetStatic("m_CurrentProject", new Project());
-		m_Panel.Dock = DockStyle.Fill;
-		m_Form.Controls.Add(m_Panel);
-		m_Form.Show();
-		Application.DoEvents();
-	}
-
-	public void Dispose()
-	{
-		m_Form.Dispose();
-		m_Engine.Dispose();
-		SetStatic("m_Engine", null);
-		SetStatic("m_CurrentProject", null);
-		File.Delete(m_TempFile);
-	}
-
-	private static void SetStatic(string name, object value)
-	{
-		typeof(Program).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-	}
-
-	private T Field<T>(string name)
-	{
-		return (T) typeof(ResultsPanel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Panel);
-	}
-
 	[Fact]
 	public void ExecutionFillsTreeDatabaseListAndTabs()
 	{
