@@ -324,7 +324,7 @@ internal sealed class ResultsPanel : UserControl
         // "~", "-" and "_" are plain text in RTF; their escaped forms are a non-breaking space, an
         // optional hyphen and a non-breaking hyphen, so they are left as they are.
         return text.Replace("\\", "\\\\")
-                   .Replace("\n", "\\\n")
+                   .Replace("\n", "\\par ")
                    .Replace("\t", "\\tab ")
                    .Replace("{", "\\{")
                    .Replace("}", "\\}");

@@ -196,10 +196,12 @@ public class ResultsPanelGridTests : ResultsPanelFixture
 		messages.Columns.Add("DB");
 		messages.Columns.Add("TYPE");
 		messages.Columns.Add("MESSAGE");
-		messages.Rows.Add("127.0.0.1,14330.Sales", "error", "Invalid object name 'my_table' (x-y ~z).");
+		messages.Rows.Add("127.0.0.1,14330.Sales", "error", "Msg 208, Level 16, State 1, Line 1\r\nInvalid object name 'my_table' (x-y ~z).");
 		m_Panel.OnResultsReady(m_Engine, messages);
 		Application.DoEvents();
 
-		Assert.Contains("Invalid object name 'my_table' (x-y ~z).", Field<RichTextBox>("resultsTextBox").Text);
+		string text = Field<RichTextBox>("resultsTextBox").Text;
+		Assert.Contains("Msg 208, Level 16, State 1, Line 1", text);
+		Assert.Contains("Invalid object name 'my_table' (x-y ~z).", text);
 	}
 }
