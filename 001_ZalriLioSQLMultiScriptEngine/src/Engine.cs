@@ -1111,13 +1111,10 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                     finally
                     {
                         // A branch above that committed and disposed the running transaction
-                        // leaves it without a connection (a disposed transaction throws when
-                        // asked). A new one is begun here so later inserts again share one
-                        // transaction, and the row counter restarts.
-                        bool ended;
-                        try { ended = transaction.Connection == null; }
-                        catch (ObjectDisposedException) { ended = true; }
-                        if (ended)
+                        // leaves the connection with no transaction open. A new one is begun here
+                        // so later inserts again share one transaction, and the row counter
+                        // restarts.
+                        if (storeConn.AutoCommit)
                         {
                             transaction = storeConn.BeginTransaction(false);
                             c = 0;
