@@ -1812,7 +1812,8 @@ SET TEXTSIZE {0};", engine.aj);
                                         {
                                             cmd.Cancel();
                                             ret = FetchResult.Cancelled;
-                                            cmd.EndExecuteReader(iar);
+                                            cmd.EndExecuteReader(iar).Dispose();
+                                            break;
                                         }
                                         catch (SqlException)
                                         {

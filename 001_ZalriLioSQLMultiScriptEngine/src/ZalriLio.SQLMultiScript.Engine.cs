@@ -131,7 +131,11 @@ namespace ZalriLio.SQLMultiScript.Engine
                             this.contents = sr.ReadToEnd();
                         }
                     }
-                    catch (IOException) // E.g., access denied
+                    catch (IOException)
+                    {
+                        return "";
+                    }
+                    catch (UnauthorizedAccessException) // E.g., access denied
                     {
                         return "";
                     }

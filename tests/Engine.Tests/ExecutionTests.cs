@@ -89,6 +89,15 @@ namespace Engine.Tests
                     }));
                 Assert.Contains("alpha message Query was cancelled", h.Messages(1, s1, new[] { alpha }));
                 Assert.Equal("", h.Info(1, s2));
+
+                // A batch that has a result set ready when the cancel lands.
+                ScriptRecord s3 = EngineHarness.Script("s3", "SELECT 1 AS a; " + s1.Text);
+                Assert.Equal("alpha/s3=Cancelled",
+                    h.Run(2, new List<ScriptRecord> { s3 }, new[] { alpha }, false, () =>
+                    {
+                        Thread.Sleep(1000);
+                        h.Engine.CancelCurrentFetchs();
+                    }));
             }
         }
 
