@@ -31,14 +31,14 @@ internal sealed class Counter
 	/// </summary>
 	public void Increment()
 	{
-		int oldCount = lockCount;
+		int newCount;
 		lock (lockTarget)
-			lockCount++;
+			newCount = ++lockCount;
 
 		// Handlers run outside the lock, so a slow handler does not hold up other threads that
 		// change the count.
-		if (lockCount > 0 && Incremented != null)
-			Incremented(this, new CountChangedEventArgs(oldCount + 1));
+		if (newCount > 0 && Incremented != null)
+			Incremented(this, new CountChangedEventArgs(newCount));
 	}
 
 	/// <summary>

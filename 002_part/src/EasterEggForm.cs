@@ -33,6 +33,9 @@ internal class EasterEggForm : System.Windows.Forms.Form
 	{
 		if( disposing && components != null )
 			components.Dispose();
+		// The timer is in no container, so a form closed before it fires stops it here.
+		if( disposing )
+			timer1.Dispose();
 		base.Dispose( disposing );
 	}
 

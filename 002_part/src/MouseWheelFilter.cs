@@ -33,13 +33,14 @@ sealed class MouseWheelFilter : IMessageFilter
     public bool PreFilterMessage(ref Message m)
     {
         // 0x020A is WM_MOUSEWHEEL. Its lParam carries the pointer's screen position, x in the low
-        // word and y in the high word.
+        // word and y in the high word. Both are signed: a monitor left of or above the primary one
+        // gives negative values.
         if (m.Msg == 0x020A)
         {
             // Mouse wheel event passed as message. Determine the window this mouse event is actually intended for.
             uint xp = LowWord(m.LParam);
             uint yp = HighWord(m.LParam);
-            IntPtr h = WindowFromPoint(new NativePoint { X = (int)xp, Y = (int)yp });
+            IntPtr h = WindowFromPoint(new NativePoint { X = (short)xp, Y = (short)yp });
 
             // Forward the message to that window.
             if (h != IntPtr.Zero) { SendMessage(h, (uint)m.Msg, m.WParam, m.LParam); }

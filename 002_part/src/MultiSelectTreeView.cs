@@ -286,8 +286,12 @@ internal sealed class MultiSelectTreeView : TreeView
 		if (FocusedNode == null)
 			FocusedNode = Nodes[0];
 
-		// Up, Down, PageUp and PageDown assume the focused node is in visibleNodes, because Find
-		// returns null for a node it does not hold.
+		// Nodes added without an expand or collapse are missing from visibleNodes, so it is
+		// rebuilt here. A focused node hidden by a collapse is not in it either, so the focus
+		// moves up to its nearest visible ancestor.
+		visibleNodes = GetVisibleNodes();
+		while (visibleNodes.Find(FocusedNode) == null)
+			FocusedNode = FocusedNode.Parent;
 		LinkedListNode<TreeNode> currentNode = visibleNodes.Find(FocusedNode);
 		TreeNode nextNode = null;
 

@@ -536,6 +536,8 @@ internal sealed class ResultsPanel : UserControl
                 this.dataGridView.Columns[1].Visible = true;
             }
 
+            // A shorter layout than the last one must not leave its tail behind.
+            this.viewLayoutStream.SetLength(0);
             this.dataGridView.SaveLayoutToStream(this.viewLayoutStream);
             this.viewLayoutStream.Seek(0, SeekOrigin.Begin);
             // The stream is released after one write. A second call before the next
@@ -619,7 +621,7 @@ internal sealed class ResultsPanel : UserControl
 
             foreach (DataRow row in data.Rows)
             {
-                size = Math.Max(size, row[column.Ordinal].ToString().Length);
+                size = Math.Max(size, row[column.Ordinal] is DBNull ? "NULL".Length : row[column.Ordinal].ToString().Length);
             }
 
             if (String.IsNullOrEmpty(column.Caption))
@@ -671,7 +673,7 @@ internal sealed class ResultsPanel : UserControl
                     object value = reader.GetValue(i);
 
                     string display = value.ToString();
-                    if (display == null) display = "NULL";
+                    if (value is DBNull) display = "NULL";
 
                     // Numeric values are right-aligned and never cut, so they can exceed the
                     // column width. Other text is cut to the width or padded on the right.
@@ -836,7 +838,7 @@ internal sealed class ResultsPanel : UserControl
             }
             else if (scriptState.Result == FetchResult.Error)
             {
-                scriptNode.ImageKey = fetchNode.SelectedImageKey = "Error";
+                scriptNode.ImageKey = scriptNode.SelectedImageKey = "Error";
 
                 if (state.Parse)
                     scriptNode.ToolTipText = StringResources.IhaParseErrors;
@@ -845,7 +847,7 @@ internal sealed class ResultsPanel : UserControl
             }
             else if (scriptState.Result == FetchResult.Cancelled)
             {
-                scriptNode.ImageKey = fetchNode.SelectedImageKey = "Cancel";
+                scriptNode.ImageKey = scriptNode.SelectedImageKey = "Cancel";
                 if (state.Parse)
                     scriptNode.ToolTipText = StringResources.IhaParseCancelled;
                 else
@@ -853,7 +855,7 @@ internal sealed class ResultsPanel : UserControl
             }
             else
             {
-                scriptNode.ImageKey = fetchNode.SelectedImageKey = "Check";
+                scriptNode.ImageKey = scriptNode.SelectedImageKey = "Check";
                 if (state.Parse)
                     scriptNode.ToolTipText = StringResources.IhaParseSuccess;
                 else
