@@ -21,88 +21,88 @@ namespace ZalriLio.SQLMultiScript.Engine
     /// </summary>
     public class Engine : IDisposable
     {
-        private readonly Thread t;
-        private readonly List<Thread> s = new List<Thread>();
-        private volatile int z;
+        private readonly Thread storeThread;
+        private readonly List<Thread> fetchThreads = new List<Thread>();
+        private volatile int wantedFetchThreadCount;
 
-        private readonly BlockingQueue<FetchEntry> u = new BlockingQueue<FetchEntry>();
-        private readonly BlockingQueue<Query> v = new BlockingQueue<Query>();
-        private int w = 1;
+        private readonly BlockingQueue<FetchEntry> fetchQueue = new BlockingQueue<FetchEntry>();
+        private readonly BlockingQueue<Query> storeQueue = new BlockingQueue<Query>();
+        private int nextFetchId = 1;
 
-        private readonly Dictionary<int, Thread> aa = new Dictionary<int, Thread>();
-        private volatile int ab = -1;
+        private readonly Dictionary<int, Thread> runningFetchThreads = new Dictionary<int, Thread>();
+        private volatile int currentStoreItemId = -1;
 
-        private readonly string ac;
+        private readonly string storeFile;
 
-        private volatile bool ad;
-        private int ae;
+        private volatile bool retrieveCancelled;
+        private int fetchThreadsCreated;
 
         public event BeforeFetchEventArgs BeforeFetch
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                al += value;
+                beforeFetch += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                al -= value;
+                beforeFetch -= value;
             }
         }
-        private volatile int af = 60;
-        private ErrorMode ag;
+        private volatile int cmdTimeout = 60;
+        private ErrorMode errorMode;
 
-        private volatile bool ah;
-        private volatile int ai = 1024 * 1024 * 2;
-        private volatile int aj = 65535;
-        private volatile bool ak;
-        private BeforeFetchEventArgs al;
-        private FetchingScriptsHandler am;
-        private ScriptFetchedHandler an;
-        private DataSetInfoRetrivedHandler ao;
-        private DataTableRetrivedHandler ap;
-        private DataTableRetrivedHandler aq;
-        private EngineErrorHandler ar;
-        private EngineErrorHandler at;
+        private volatile bool cancelFetches;
+        private volatile int xmlLimit = 1024 * 1024 * 2;
+        private volatile int dataLimit = 65535;
+        private volatile bool outOfSpaceReported;
+        private BeforeFetchEventArgs beforeFetch;
+        private FetchingScriptsHandler fetchingScripts;
+        private ScriptFetchedHandler fetchedScript;
+        private DataSetInfoRetrivedHandler dataSetInfoRetrived;
+        private DataTableRetrivedHandler dataSetRetrived;
+        private DataTableRetrivedHandler messagesRetrived;
+        private EngineErrorHandler outOfSpaceError;
+        private EngineErrorHandler resultsOutOfMemError;
 
         public Engine(string dbFile)
         {
-            ac = dbFile;
+            storeFile = dbFile;
 
-            u.SetCapacity(0);
-            v.SetCapacity(32);
+            fetchQueue.SetCapacity(0);
+            storeQueue.SetCapacity(32);
 
-            // z starts at 0, so no fetch thread exists until FetchThreadCount is set, and queued
+            // wantedFetchThreadCount starts at 0, so no fetch thread exists until FetchThreadCount is set, and queued
             // fetches wait until then.
-            lock (s)
+            lock (fetchThreads)
             {
-                while (s.Count < z)
+                while (fetchThreads.Count < wantedFetchThreadCount)
                 {
                     CreateFetchThread();
                 }
             }
 
-            t = new Thread(StoreThread)
+            storeThread = new Thread(StoreThread)
             {
                 IsBackground = true,
                 Name = "Store Thread"
             };
-            t.Start(this);
+            storeThread.Start(this);
         }
 
         public int FetchThreadCount
         {
             get
             {
-                return s.Count;
+                return fetchThreads.Count;
             }
             set
             {
-                lock (s)
+                lock (fetchThreads)
                 {
-                    z = value;
-                    while (s.Count < z)
+                    wantedFetchThreadCount = value;
+                    while (fetchThreads.Count < wantedFetchThreadCount)
                     {
                         CreateFetchThread();
                     }
@@ -110,9 +110,9 @@ namespace ZalriLio.SQLMultiScript.Engine
                     // One null entry per thread is queued so that blocked threads wake up, recheck
                     // the count and leave if surplus. Example: going from 4 threads to 2 queues 4
                     // nulls; the first two threads to take one leave and the other two carry on.
-                    foreach (Thread thread in s)
+                    foreach (Thread thread in fetchThreads)
                     {
-                        u.EnqueuePriority(null);
+                        fetchQueue.EnqueuePriority(null);
                     }
                 }
             }
@@ -122,11 +122,11 @@ namespace ZalriLio.SQLMultiScript.Engine
         {
             get
             {
-                return af;
+                return cmdTimeout;
             }
             set
             {
-                af = value;
+                cmdTimeout = value;
             }
         }
 
@@ -134,11 +134,11 @@ namespace ZalriLio.SQLMultiScript.Engine
         {
             get
             {
-                return ag;
+                return errorMode;
             }
             set
             {
-                ag = value;
+                errorMode = value;
             }
         }
 
@@ -146,11 +146,11 @@ namespace ZalriLio.SQLMultiScript.Engine
         {
             get
             {
-                return aj;
+                return dataLimit;
             }
             set
             {
-                aj = value;
+                dataLimit = value;
             }
         }
 
@@ -158,11 +158,11 @@ namespace ZalriLio.SQLMultiScript.Engine
         {
             get
             {
-                return ai;
+                return xmlLimit;
             }
             set
             {
-                ai = value;
+                xmlLimit = value;
             }
         }
 
@@ -171,12 +171,12 @@ namespace ZalriLio.SQLMultiScript.Engine
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                am += value;
+                fetchingScripts += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                am -= value;
+                fetchingScripts -= value;
             }
         }
 
@@ -185,18 +185,18 @@ namespace ZalriLio.SQLMultiScript.Engine
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                an += value;
+                fetchedScript += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                an -= value;
+                fetchedScript -= value;
             }
         }
 
         private void OnFetchingScripts(IList<ScriptRecord> scriptz, int fetchId, int numDB, bool parse)
         {
-            if (am != null)
+            if (fetchingScripts != null)
             {
                 var e = new FetchingEventArgs();
                 e.Scripts = scriptz;
@@ -204,13 +204,13 @@ namespace ZalriLio.SQLMultiScript.Engine
                 e.NumDB = numDB;
                 e.Parse = parse;
 
-                am(this, e);
+                fetchingScripts(this, e);
             }
         }
 
         private void OnFetchedScript(int fetchId, Database db, ScriptRecord script, FetchResult result)
         {
-            if (an != null)
+            if (fetchedScript != null)
             {
                 var e = new FetchedEventArgs();
                 e.db = db;
@@ -218,7 +218,7 @@ namespace ZalriLio.SQLMultiScript.Engine
                 e.script = script;
                 e.result = result;
 
-                an(this, e);
+                fetchedScript(this, e);
             }
         }
 
@@ -227,20 +227,20 @@ namespace ZalriLio.SQLMultiScript.Engine
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ao += value;
+                dataSetInfoRetrived += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                ao -= value;
+                dataSetInfoRetrived -= value;
             }
         }
 
         private void OnDataSetInfoRetrived(IList<ResultSetInfo> resultSets)
         {
-            if (ao != null)
+            if (dataSetInfoRetrived != null)
             {
-                ao(this, resultSets);
+                dataSetInfoRetrived(this, resultSets);
             }
         }
 
@@ -249,20 +249,20 @@ namespace ZalriLio.SQLMultiScript.Engine
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ap += value;
+                dataSetRetrived += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                ap -= value;
+                dataSetRetrived -= value;
             }
         }
 
         private void OnDataSetRetrived(DataTable dataTable)
         {
-            if (ap != null)
+            if (dataSetRetrived != null)
             {
-                ap(this, dataTable);
+                dataSetRetrived(this, dataTable);
             }
         }
 
@@ -271,20 +271,20 @@ namespace ZalriLio.SQLMultiScript.Engine
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                aq += value;
+                messagesRetrived += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                aq -= value;
+                messagesRetrived -= value;
             }
         }
 
         private void OnMessagesRetrived(DataTable dataTable)
         {
-            if (aq != null)
+            if (messagesRetrived != null)
             {
-                aq(this, dataTable);
+                messagesRetrived(this, dataTable);
             }
         }
 
@@ -293,21 +293,21 @@ namespace ZalriLio.SQLMultiScript.Engine
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ar += value;
+                outOfSpaceError += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                ar -= value;
+                outOfSpaceError -= value;
             }
         }
 
         private void OnOutOfSpaceError(string message)
         {
-            ak = true;
-            if (ar != null)
+            outOfSpaceReported = true;
+            if (outOfSpaceError != null)
             {
-                ar(this, message);
+                outOfSpaceError(this, message);
             }
         }
 
@@ -316,20 +316,20 @@ namespace ZalriLio.SQLMultiScript.Engine
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                at += value;
+                resultsOutOfMemError += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                at -= value;
+                resultsOutOfMemError -= value;
             }
         }
 
         private void OnResultsOutOfMemError(string message)
         {
-            if (at != null)
+            if (resultsOutOfMemError != null)
             {
-                at(this, message);
+                resultsOutOfMemError(this, message);
             }
         }
 
@@ -341,14 +341,14 @@ namespace ZalriLio.SQLMultiScript.Engine
                 throw new ApplicationException("No licence found, or trial expired");
             }
 
-            if (al != null)
+            if (beforeFetch != null)
             {
-                al(scripts, databases);
+                beforeFetch(scripts, databases);
             }
 
             // Clears any cancel requested through CancelCurrentFetchs, so the new run is not
             // cancelled at once.
-            ah = false;
+            cancelFetches = false;
 
             // Scripts in ERROR state are removed from the caller's own list, and that same list is
             // then shared by every entry of this call.
@@ -364,23 +364,23 @@ namespace ZalriLio.SQLMultiScript.Engine
             }
 
             // The returned values are the keys the queue gives each entry. All entries of one call
-            // share fetch id w, which results and messages are stored under.
+            // share fetch id nextFetchId, which results and messages are stored under.
             List<int> fetchIds = new List<int>();
             foreach (Database db in databases)
             {
                 FetchEntry entry = new FetchEntry();
-                entry.fetchId = w;
+                entry.fetchId = nextFetchId;
                 entry.db = db;
                 entry.scripts = scripts;
 
-                fetchIds.Add(u.Enqueue(entry));
+                fetchIds.Add(fetchQueue.Enqueue(entry));
             }
 
             // Raised after the entries are queued, so fetch threads may already be running them.
-            OnFetchingScripts(scripts, w, databases.Count, false);
+            OnFetchingScripts(scripts, nextFetchId, databases.Count, false);
 
-            // w is advanced only here, so fetch ids start at 1 and rise by one per call.
-            ++w;
+            // nextFetchId is advanced only here, so fetch ids start at 1 and rise by one per call.
+            ++nextFetchId;
             return fetchIds;
         }
 
@@ -392,12 +392,12 @@ namespace ZalriLio.SQLMultiScript.Engine
                 throw new ApplicationException("No licence found, or trial expired");
             }
 
-            if (al != null)
+            if (beforeFetch != null)
             {
-                al(scripts, databases);
+                beforeFetch(scripts, databases);
             }
 
-            ah = false;
+            cancelFetches = false;
 
             for (int i = 0; i < scripts.Count; )
             {
@@ -414,17 +414,17 @@ namespace ZalriLio.SQLMultiScript.Engine
             foreach (Database db in databases)
             {
                 FetchEntry entry = new FetchEntry();
-                entry.fetchId = w;
+                entry.fetchId = nextFetchId;
                 entry.db = db;
                 entry.scripts = scripts;
                 entry.parseOnly = true;
 
-                fetchIds.Add(u.Enqueue(entry));
+                fetchIds.Add(fetchQueue.Enqueue(entry));
             }
 
-            OnFetchingScripts(scripts, w, databases.Count, true);
+            OnFetchingScripts(scripts, nextFetchId, databases.Count, true);
 
-            ++w;
+            ++nextFetchId;
             return fetchIds;
         }
 
@@ -434,7 +434,7 @@ namespace ZalriLio.SQLMultiScript.Engine
             query.id = fetchId;
             query.script = script;
 
-            return v.EnqueuePriority(query);
+            return storeQueue.EnqueuePriority(query);
         }
 
         public int GetMessages(int FetchId, ScriptRecord script, IList<Database> dbs)
@@ -444,7 +444,7 @@ namespace ZalriLio.SQLMultiScript.Engine
             query.script = script;
             query.dbs = dbs;
 
-            return v.EnqueuePriority(query);
+            return storeQueue.EnqueuePriority(query);
         }
 
         public int GetDataset(int FetchId, ScriptRecord script, IList<Database> dbs, int batchNo, int dataSetNo)
@@ -456,20 +456,20 @@ namespace ZalriLio.SQLMultiScript.Engine
             query.batchNo = batchNo;
             query.dataSetNo = dataSetNo;
 
-            return v.EnqueuePriority(query);
+            return storeQueue.EnqueuePriority(query);
         }
 
         /// <summary>
         /// A request still in the queue is removed. A request the store thread is already handling
-        /// is marked through ad, so its result event is not raised at all, not even with null. ad
+        /// is marked through retrieveCancelled, so its result event is not raised at all, not even with null. retrieveCancelled
         /// is cleared after every item.
         /// </summary>
         public void CancelRetrive(int id)
         {
-            v.Remove(id);
-            if (ab == id)
+            storeQueue.Remove(id);
+            if (currentStoreItemId == id)
             {
-                ad = true;
+                retrieveCancelled = true;
             }
         }
 
@@ -800,7 +800,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
         }
         public void CancelCurrentFetchs()
         {
-            ah = true;
+            cancelFetches = true;
         }
 
         public void DeleteFetch(int id)
@@ -809,7 +809,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
             dq.id = id;
             dq.script = null;
 
-            v.EnqueuePriority(dq);
+            storeQueue.EnqueuePriority(dq);
         }
 
         public void DeleteFetch(int id, ScriptRecord script)
@@ -818,7 +818,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
             dq.id = id;
             dq.script = script;
 
-            v.EnqueuePriority(dq);
+            storeQueue.EnqueuePriority(dq);
         }
 
         public void DeleteAll()
@@ -827,18 +827,18 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
             dq.id = -1;
             dq.script = null;
 
-            v.EnqueuePriority(dq);
+            storeQueue.EnqueuePriority(dq);
         }
 
         private void CreateFetchThread()
         {
-            Thread t = new Thread(FetchThread)
+            Thread thread = new Thread(FetchThread)
             {
                 IsBackground = true,
-                Name = string.Format("Fetch Thread {0}", ae++)
+                Name = string.Format("Fetch Thread {0}", fetchThreadsCreated++)
             };
-            s.Add(t);
-            t.Start(this);
+            fetchThreads.Add(thread);
+            thread.Start(this);
         }
 
         private void FetchThread(object data)
@@ -856,24 +856,24 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                 {
                     // A thread leaves once the target count is below the number of threads,
                     // removing itself under the same lock the setter uses.
-                    lock (engine.s)
+                    lock (engine.fetchThreads)
                     {
-                        if (engine.z < engine.s.Count)
+                        if (engine.wantedFetchThreadCount < engine.fetchThreads.Count)
                         {
-                            engine.s.Remove(Thread.CurrentThread);
+                            engine.fetchThreads.Remove(Thread.CurrentThread);
                             return;
                         }
                     }
 
                     try
                     {
-                        KeyValuePair<int, FetchEntry> item = engine.u.Dequeue();
+                        KeyValuePair<int, FetchEntry> item = engine.fetchQueue.Dequeue();
                         curId = item.Key;
-                        lock (engine.aa)
+                        lock (engine.runningFetchThreads)
                         {
                             // Records which thread is running each queue key while Execute runs.
                             // The finally removes the record even when Execute throws.
-                            engine.aa.Add(curId, Thread.CurrentThread);
+                            engine.runningFetchThreads.Add(curId, Thread.CurrentThread);
                         }
                         if (item.Value != null)
                         {
@@ -885,9 +885,9 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                     {
                         if (curId >= 0)
                         {
-                            lock (engine.aa)
+                            lock (engine.runningFetchThreads)
                             {
-                                engine.aa.Remove(curId);
+                                engine.runningFetchThreads.Remove(curId);
                             }
                             curId = -1;
                         }
@@ -914,7 +914,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
             Dictionary<Guid, DataTableInfo> dataTables = new Dictionary<Guid, DataTableInfo>();
             Dictionary<long, DataTableInfo> dataSets = new Dictionary<long, DataTableInfo>();
 
-            SQLiteConnection storeConn = CreateStoreConnection(engine.ac);
+            SQLiteConnection storeConn = CreateStoreConnection(engine.storeFile);
             SQLiteTransaction transaction = storeConn.BeginTransaction(false);
             int c = 0;
             try
@@ -923,9 +923,9 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                 {
                     try
                     {
-                        KeyValuePair<int, Query> item = engine.v.Dequeue();
+                        KeyValuePair<int, Query> item = engine.storeQueue.Dequeue();
                         curId = item.Key;
-                        engine.ab = curId;
+                        engine.currentStoreItemId = curId;
 
                         // Inserts are grouped into one transaction, which is committed once more
                         // than 16384 rows and messages have been added since the last commit. The
@@ -974,7 +974,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                                 c += adrq.data.Count;
                                 try
                                 {
-                                    InsertDataRows(storeConn, transaction, info, adrq.data, ai, aj);
+                                    InsertDataRows(storeConn, transaction, info, adrq.data, xmlLimit, dataLimit);
                                 }
                                 catch (SQLiteException exc)
                                 {
@@ -986,7 +986,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                                         InsertMessageRow(storeConn, transaction, info.fetchId, info.db, info.script, "error", Strings.TooManyColumns());
                                         ++c;
                                     }
-                                    else if (!engine.ak)
+                                    else if (!engine.outOfSpaceReported)
                                     {
                                         // Other SQLite errors end the store thread, unless an
                                         // out-of-space error has already been reported.
@@ -1018,14 +1018,14 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
 
                             // Get data from tables and return
                             GetDatasetQuery cq = (GetDatasetQuery)item.Value;
-                            // ad is checked both before and after the read, so a cancel that
+                            // retrieveCancelled is checked both before and after the read, so a cancel that
                             // arrives while GetDataSet runs still suppresses the event.
-                            if (engine.ad == false)
+                            if (engine.retrieveCancelled == false)
                             {
                                 try
                                 {
                                     DataTable ret = GetDataSet(storeConn, dataSets, dbColumns, cq.id, cq.script, cq.dbs, cq.batchNo, cq.dataSetNo);
-                                    if (engine.ad == false)
+                                    if (engine.retrieveCancelled == false)
                                     {
                                         if (ret != null)
                                         {
@@ -1059,10 +1059,10 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                             transaction.Dispose();
 
                             GetMessagesQuery amq = (GetMessagesQuery)item.Value;
-                            if (engine.ad == false)
+                            if (engine.retrieveCancelled == false)
                             {
                                 DataTable dt = GetMessages(storeConn, amq.id, amq.script, amq.dbs);
-                                if (engine.ad == false)
+                                if (engine.retrieveCancelled == false)
                                 {
                                     // An empty message table is reported as null.
                                     if (dt != null && dt.Rows.Count > 0)
@@ -1122,10 +1122,10 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
 
                         if (curId >= 0)
                         {
-                            engine.ab = -1;
+                            engine.currentStoreItemId = -1;
                             curId = -1;
                         }
-                        engine.ad = false;
+                        engine.retrieveCancelled = false;
                     }
                 }
             }
@@ -1494,7 +1494,7 @@ DELETE FROM DATA WHERE [DATA_SET_ID] = @id;", storeConn))
                         }
                         catch (SQLiteException ex)
                         {
-                            // Any failure of ALTER TABLE is reported as out of space and sets ak,
+                            // Any failure of ALTER TABLE is reported as out of space and sets outOfSpaceReported,
                             // and columnNames keeps only the columns added so far.
                             OnOutOfSpaceError(ex.Message);
                             return;
@@ -1582,20 +1582,20 @@ CREATE TABLE MESSAGES ([DATABASE_NAME] TEXT, [SERVER_NAME] TEXT, [SCRIPT_NAME] T
 
         public void Dispose()
         {
-            foreach (Thread thread in s)
+            foreach (Thread thread in fetchThreads)
             {
                 thread.Abort();
             }
-            t.Abort();
+            storeThread.Abort();
 
             // Waits up to 15 seconds for the store thread's finally to commit and close the
             // connection before the file is deleted. Fetch threads are aborted without waiting.
-            t.Join(15000);
+            storeThread.Join(15000);
             try
             {
                 // Errors from the delete are ignored, for example when the file is still open
                 // after the wait.
-                File.Delete(ac);
+                File.Delete(storeFile);
             }
             catch (Exception)
             {
@@ -1638,7 +1638,7 @@ CREATE TABLE MESSAGES ([DATABASE_NAME] TEXT, [SERVER_NAME] TEXT, [SCRIPT_NAME] T
 
             public void Execute(Engine engine)
             {
-                backlog = engine.v;
+                backlog = engine.storeQueue;
                 try
                 {
                     using (SqlConnection conn = new SqlConnection(db.ConnectionString))
@@ -1655,11 +1655,11 @@ CREATE TABLE MESSAGES ([DATABASE_NAME] TEXT, [SERVER_NAME] TEXT, [SCRIPT_NAME] T
                             if (parseOnly)
                             {
                                 cmd.CommandText = string.Format(@"SET PARSEONLY ON;
-SET TEXTSIZE {0};", engine.aj);
+SET TEXTSIZE {0};", engine.dataLimit);
                             }
                             else
                             {
-                                cmd.CommandText = string.Format(@"SET TEXTSIZE {0};", engine.aj);
+                                cmd.CommandText = string.Format(@"SET TEXTSIZE {0};", engine.dataLimit);
                             }
                             cmd.ExecuteScalar();
                         }
@@ -1669,9 +1669,9 @@ SET TEXTSIZE {0};", engine.aj);
                         foreach (ScriptRecord script in scripts)
                         {
                             FetchResult result = FetchResult.Cancelled;
-                            if (engine.ah == false)
+                            if (engine.cancelFetches == false)
                             {
-                                result = ExecuteBatchNonQuery(conn, script, engine.af, engine.ErrorMode, engine);
+                                result = ExecuteBatchNonQuery(conn, script, engine.cmdTimeout, engine.ErrorMode, engine);
                             }
                             // On cancel, or on an error when the mode says stop, every script
                             // after the current one is reported Cancelled, so the store thread
@@ -1770,7 +1770,7 @@ SET TEXTSIZE {0};", engine.aj);
                     // ContinueExecuting.
                     while (batchess.MoveNext() && ret != FetchResult.Cancelled)
                     {
-                        if (engine.ah)
+                        if (engine.cancelFetches)
                         {
                             ret = FetchResult.Cancelled;
                             break;
@@ -1795,17 +1795,17 @@ SET TEXTSIZE {0};", engine.aj);
                                     cmd.CommandText = batchess.Current;
                                     cmd.CommandTimeout = timeout;
                                     // The command runs asynchronously and is polled every 100 ms,
-                                    // so a cancel request through ah is noticed while the server
+                                    // so a cancel request through cancelFetches is noticed while the server
                                     // is still running the batch.
                                     IAsyncResult iar = cmd.BeginExecuteReader();
 
-                                    while (!iar.IsCompleted && !engine.ah)
+                                    while (!iar.IsCompleted && !engine.cancelFetches)
                                     {
                                         // Wait for async execute to complete or abort pressed
                                         iar.AsyncWaitHandle.WaitOne(100, false);
                                     }
 
-                                    if (engine.ah)
+                                    if (engine.cancelFetches)
                                     {
                                         // Cancel batch execution after current statment completes and ingore.
                                         try
@@ -1826,7 +1826,7 @@ SET TEXTSIZE {0};", engine.aj);
 
                                         do
                                         {
-                                            if (engine.ah)
+                                            if (engine.cancelFetches)
                                             {
                                                 ret = FetchResult.Cancelled;
                                                 break;

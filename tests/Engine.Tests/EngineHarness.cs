@@ -83,8 +83,8 @@ namespace Engine.Tests
         public string Run(int fetchId, IList<ScriptRecord> scripts, IList<Database> dbs, bool parseOnly = false, Action whileRunning = null)
         {
             // Fetch clears a cancel requested for the run before.
-            typeof(ZalriLio.SQLMultiScript.Engine.Engine).GetField("ah", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Engine, false);
-            FieldInfo queueField = typeof(ZalriLio.SQLMultiScript.Engine.Engine).GetField("u", BindingFlags.NonPublic | BindingFlags.Instance);
+            typeof(ZalriLio.SQLMultiScript.Engine.Engine).GetField("cancelFetches", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Engine, false);
+            FieldInfo queueField = typeof(ZalriLio.SQLMultiScript.Engine.Engine).GetField("fetchQueue", BindingFlags.NonPublic | BindingFlags.Instance);
             object queue = queueField.GetValue(Engine);
             Type entryType = typeof(ZalriLio.SQLMultiScript.Engine.Engine).GetNestedType("FetchEntry", BindingFlags.NonPublic);
             foreach (Database db in dbs)

@@ -133,7 +133,7 @@ public class ResultsPanelGridTests : ResultsPanelFixture
 		query.GetType().GetField("db").SetValue(query, db);
 		query.GetType().GetField("type").SetValue(query, "info");
 		query.GetType().GetField("message").SetValue(query, message);
-		object queue = typeof(Engine).GetField("v", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Engine);
+		object queue = typeof(Engine).GetField("storeQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Engine);
 		queue.GetType().GetMethod("EnqueuePriority").Invoke(queue, new[] { query });
 	}
 
