@@ -194,12 +194,12 @@ namespace ZalriLio.SQLMultiScript.Engine
             }
         }
 
-        private void OnFetchingScripts(IList<ScriptRecord> scriptz, int fetchId, int numDB, bool parse)
+        private void OnFetchingScripts(IList<ScriptRecord> scripts, int fetchId, int numDB, bool parse)
         {
             if (fetchingScripts != null)
             {
                 var e = new FetchingEventArgs();
-                e.Scripts = scriptz;
+                e.Scripts = scripts;
                 e.FetchID = fetchId;
                 e.NumDB = numDB;
                 e.Parse = parse;
@@ -437,20 +437,20 @@ namespace ZalriLio.SQLMultiScript.Engine
             return storeQueue.EnqueuePriority(query);
         }
 
-        public int GetMessages(int FetchId, ScriptRecord script, IList<Database> dbs)
+        public int GetMessages(int fetchId, ScriptRecord script, IList<Database> dbs)
         {
             GetMessagesQuery query = new GetMessagesQuery();
-            query.id = FetchId;
+            query.id = fetchId;
             query.script = script;
             query.dbs = dbs;
 
             return storeQueue.EnqueuePriority(query);
         }
 
-        public int GetDataset(int FetchId, ScriptRecord script, IList<Database> dbs, int batchNo, int dataSetNo)
+        public int GetDataset(int fetchId, ScriptRecord script, IList<Database> dbs, int batchNo, int dataSetNo)
         {
             GetDatasetQuery query = new GetDatasetQuery();
-            query.id = FetchId;
+            query.id = fetchId;
             query.script = script;
             query.dbs = dbs;
             query.batchNo = batchNo;
@@ -477,7 +477,7 @@ namespace ZalriLio.SQLMultiScript.Engine
         /// Returns the messages of one script in one fetch for the chosen databases, ordered by
         /// server and database and then in stored order. Returns null when no database is chosen.
         /// </summary>
-        private static DataTable GetMessages(SQLiteConnection storeConn, int id, ScriptRecord scriptz, IList<Database> dbs)
+        private static DataTable GetMessages(SQLiteConnection storeConn, int id, ScriptRecord script, IList<Database> dbs)
         {
             if (dbs.Count < 1)
             {
@@ -524,7 +524,7 @@ WHERE MESSAGES.FETCH_ID = @fetch AND MESSAGES.SCRIPT_NAME = @script
 ORDER BY MESSAGES.SERVER_NAME, MESSAGES.DATABASE_NAME, MESSAGES.ROWID
 ";
                     cmd.Parameters.Add("@fetch", DbType.Int64).Value = id;
-                    cmd.Parameters.Add("@script", DbType.String).Value = scriptz.FullName;
+                    cmd.Parameters.Add("@script", DbType.String).Value = script.FullName;
 
                     using (SQLiteDataReader reader = cmd.ExecuteReader())
                     {
@@ -547,7 +547,7 @@ ORDER BY MESSAGES.SERVER_NAME, MESSAGES.DATABASE_NAME, MESSAGES.ROWID
         /// into one table led by SERVER_NAME and DATABASE_NAME. Databases whose result sets had
         /// different columns are lined up on the union of their columns.
         /// </summary>
-        private static DataTable GetDataSet(SQLiteConnection storeConn, IDictionary<long, DataTableInfo> dsInfo, IList<DatabaseColumnName> dbColumns, int FetchId, ScriptRecord script, IList<Database> dbs, int batchNo, int dataSetNo)
+        private static DataTable GetDataSet(SQLiteConnection storeConn, IDictionary<long, DataTableInfo> dsInfo, IList<DatabaseColumnName> dbColumns, int fetchId, ScriptRecord script, IList<Database> dbs, int batchNo, int dataSetNo)
         {
             if (dbs.Count < 1)
             {
@@ -555,7 +555,7 @@ ORDER BY MESSAGES.SERVER_NAME, MESSAGES.DATABASE_NAME, MESSAGES.ROWID
             }
 
             DataTable result;
-            List<List<string>> allPossibleDataSetIds = new List<List<string>>();
+            List<List<string>> dataSetColumns = new List<List<string>>();
             SQLiteTransaction transaction;
             
             using (transaction = storeConn.BeginTransaction())
@@ -592,7 +592,7 @@ WHERE
   DATA_SET.BATCH_NO = @batch AND
   DATA_SET.DATA_SET_NO = @result";
 
-                    cmd.Parameters.Add("@fetch", DbType.Int64).Value = FetchId;
+                    cmd.Parameters.Add("@fetch", DbType.Int64).Value = fetchId;
                     cmd.Parameters.Add("@batch", DbType.Int64).Value = batchNo;
                     cmd.Parameters.Add("@result", DbType.Int64).Value = dataSetNo;
                     cmd.Parameters.Add("@script", DbType.String).Value = script.FullName;
@@ -607,7 +607,7 @@ WHERE
                                 // Copied because the merge below removes entries, while each data
                                 // set's cached columnNames are still needed for later inserts and
                                 // reads.
-                                allPossibleDataSetIds.Add(new List<string>(columns));
+                                dataSetColumns.Add(new List<string>(columns));
                             }
                         }
                     }
@@ -620,24 +620,24 @@ WHERE
                 transaction.Commit();
             }
 
-            List<string> dataSetIds = new List<string>();
+            List<string> columnIds = new List<string>();
             // Merges the column lists of all selected data sets into one ordered union, in
             // first-seen order. Each pass takes the head of the first list and removes it from
             // every list, the first one included, which is what lets the inner loop end. Example:
             // [0.0, 1.0] and [1.0, 2.0] give 0.0, 1.0, 2.0.
-            while (allPossibleDataSetIds.Count > 0)
+            while (dataSetColumns.Count > 0)
             {
-                while (allPossibleDataSetIds[0].Count > 0)
+                while (dataSetColumns[0].Count > 0)
                 {
-                    string colId = allPossibleDataSetIds[0][0];
-                    dataSetIds.Add(colId);
-                    foreach (List<string> others in allPossibleDataSetIds)
+                    string colId = dataSetColumns[0][0];
+                    columnIds.Add(colId);
+                    foreach (List<string> others in dataSetColumns)
                     {
                         others.Remove(colId);
                     }
                 }
 
-                allPossibleDataSetIds.RemoveAt(0);
+                dataSetColumns.RemoveAt(0);
             }
 
             // DB_SELECTION was dropped above, so it is built again for the data query.
@@ -662,7 +662,7 @@ WHERE
                     }
 
                     StringBuilder fields = new StringBuilder("SELECT SELECTED_DATA_SETS.SERVER_NAME AS SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME AS DATABASE_NAME");
-                    foreach (string colId in dataSetIds)
+                    foreach (string colId in columnIds)
                     {
                         fields.Append(", DATA.[").Append(colId).Append("] AS [").Append(colId).Append(']');
                     }
@@ -684,7 +684,7 @@ WHERE
 ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.ROWID
 ");
                     cmd.CommandText = fields.ToString();
-                    cmd.Parameters.Add("@fetch", DbType.Int64).Value = FetchId;
+                    cmd.Parameters.Add("@fetch", DbType.Int64).Value = fetchId;
                     cmd.Parameters.Add("@batch", DbType.Int64).Value = batchNo;
                     cmd.Parameters.Add("@result", DbType.Int64).Value = dataSetNo;
                     cmd.Parameters.Add("@script", DbType.String).Value = script.FullName;
@@ -916,7 +916,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
 
             SQLiteConnection storeConn = CreateStoreConnection(engine.storeFile);
             SQLiteTransaction transaction = storeConn.BeginTransaction(false);
-            int c = 0;
+            int rowsSinceCommit = 0;
             try
             {
                 while (true)
@@ -930,13 +930,13 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                         // Inserts are grouped into one transaction, which is committed once more
                         // than 16384 rows and messages have been added since the last commit. The
                         // check runs before any item is handled, queries included.
-                        if (c > 16384)
+                        if (rowsSinceCommit > 16384)
                         {
                             transaction.Commit();
                             transaction.Dispose();
 
                             transaction = storeConn.BeginTransaction(false);
-                            c = 0;
+                            rowsSinceCommit = 0;
                         }
 
                         if (item.Value is AddDataTableQuery)
@@ -971,7 +971,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                             if (dataTables.ContainsKey(adrq.id))
                             {
                                 DataTableInfo info = dataTables[adrq.id];
-                                c += adrq.data.Count;
+                                rowsSinceCommit += adrq.data.Count;
                                 try
                                 {
                                     InsertDataRows(storeConn, transaction, info, adrq.data, xmlLimit, dataLimit);
@@ -984,7 +984,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                                     if (exc.Message.Contains("too many SQL variables"))
                                     {
                                         InsertMessageRow(storeConn, transaction, info.fetchId, info.db, info.script, "error", Strings.TooManyColumns());
-                                        ++c;
+                                        ++rowsSinceCommit;
                                     }
                                     else if (!engine.outOfSpaceReported)
                                     {
@@ -1051,17 +1051,17 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                         {
                             AddMessageQuery amq = (AddMessageQuery)item.Value;
                             InsertMessageRow(storeConn, transaction, amq.fetchId, amq.db, amq.script, amq.type, amq.message);
-                            ++c;
+                            ++rowsSinceCommit;
                         }
                         else if (item.Value is GetMessagesQuery)
                         {
                             transaction.Commit();
                             transaction.Dispose();
 
-                            GetMessagesQuery amq = (GetMessagesQuery)item.Value;
+                            GetMessagesQuery gmq = (GetMessagesQuery)item.Value;
                             if (engine.retrieveCancelled == false)
                             {
-                                DataTable dt = GetMessages(storeConn, amq.id, amq.script, amq.dbs);
+                                DataTable dt = GetMessages(storeConn, gmq.id, gmq.script, gmq.dbs);
                                 if (engine.retrieveCancelled == false)
                                 {
                                     // An empty message table is reported as null.
@@ -1117,7 +1117,7 @@ ORDER BY SELECTED_DATA_SETS.SERVER_NAME, SELECTED_DATA_SETS.DATABASE_NAME, DATA.
                         if (storeConn.AutoCommit)
                         {
                             transaction = storeConn.BeginTransaction(false);
-                            c = 0;
+                            rowsSinceCommit = 0;
                         }
 
                         if (curId >= 0)
@@ -1758,7 +1758,7 @@ SET TEXTSIZE {0};", engine.dataLimit);
             private FetchResult ExecuteBatchNonQuery(SqlConnection conn, ScriptRecord script, int timeout, ErrorMode eMode, Engine engine)
             {
                 int batchNo = 0;
-                ScriptBatchSplitter batchess = new ScriptBatchSplitter(script.Text);
+                ScriptBatchSplitter batches = new ScriptBatchSplitter(script.Text);
                 parentId = Guid.NewGuid();
                 curScript = script;
                 FetchResult ret = FetchResult.Success;
@@ -1768,7 +1768,7 @@ SET TEXTSIZE {0};", engine.dataLimit);
                 {
                     // batchNo counts only non-empty batches, including ones that failed under
                     // ContinueExecuting.
-                    while (batchess.MoveNext() && ret != FetchResult.Cancelled)
+                    while (batches.MoveNext() && ret != FetchResult.Cancelled)
                     {
                         if (engine.cancelFetches)
                         {
@@ -1776,7 +1776,7 @@ SET TEXTSIZE {0};", engine.dataLimit);
                             break;
                         }
 
-                        if (!string.IsNullOrEmpty(batchess.Current))
+                        if (!string.IsNullOrEmpty(batches.Current))
                         {
                             int resultNo = 0;
                             try
@@ -1792,7 +1792,7 @@ SET TEXTSIZE {0};", engine.dataLimit);
                                 {
                                     cmd.StatementCompleted +=  OnStatementCompleted;
                                     cmd.Connection = conn;
-                                    cmd.CommandText = batchess.Current;
+                                    cmd.CommandText = batches.Current;
                                     cmd.CommandTimeout = timeout;
                                     // The command runs asynchronously and is polled every 100 ms,
                                     // so a cancel request through cancelFetches is noticed while the server
@@ -1954,15 +1954,15 @@ SET TEXTSIZE {0};", engine.dataLimit);
             /// <summary>
             /// The first argument is stored as batchNo and the second as dataSetNo.
             /// </summary>
-            private void OnDataSetRetrived(int resultNo, int resultSetNo, DataTable dataTable)
+            private void OnDataSetRetrived(int batchNo, int dataSetNo, DataTable dataTable)
             {
                 AddDataTableQuery adtq = new AddDataTableQuery();
                 adtq.dsInfo = new DataTableInfo();
                 adtq.id = adtq.dsInfo.id = parentId;
-                adtq.dsInfo.dataSetNo = resultSetNo;
+                adtq.dsInfo.dataSetNo = dataSetNo;
                 adtq.dsInfo.fetchId = fetchId;
                 adtq.dsInfo.db = db;
-                adtq.dsInfo.batchNo = resultNo;
+                adtq.dsInfo.batchNo = batchNo;
                 adtq.dsInfo.script = curScript;
                 adtq.dataTable = dataTable;
 
