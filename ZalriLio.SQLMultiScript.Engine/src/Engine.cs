@@ -504,8 +504,8 @@ namespace ZalriLio.SQLMultiScript.Engine
                         Database db = dbs[i];
 
                         cmd.Parameters.Clear();
-                        cmd.Parameters.Add(string.Format("@db"), DbType.String).Value = db.Name;
-                        cmd.Parameters.Add(string.Format("@server"), DbType.String).Value = db.Server;
+                        cmd.Parameters.Add("@db", DbType.String).Value = db.Name;
+                        cmd.Parameters.Add("@server", DbType.String).Value = db.Server;
 
                         cmd.ExecuteScalar();
                     }
@@ -572,8 +572,8 @@ ORDER BY MESSAGES.SERVER_NAME, MESSAGES.DATABASE_NAME, MESSAGES.ROWID
                         Database db = dbs[i];
 
                         cmd.Parameters.Clear();
-                        cmd.Parameters.Add(string.Format("@db"), DbType.String).Value = db.Name;
-                        cmd.Parameters.Add(string.Format("@server"), DbType.String).Value = db.Server;
+                        cmd.Parameters.Add("@db", DbType.String).Value = db.Name;
+                        cmd.Parameters.Add("@server", DbType.String).Value = db.Server;
 
                         cmd.ExecuteScalar();
                     }
@@ -655,8 +655,8 @@ WHERE
                         Database db = dbs[i];
 
                         cmd.Parameters.Clear();
-                        cmd.Parameters.Add(string.Format("@db"), DbType.String).Value = db.Name;
-                        cmd.Parameters.Add(string.Format("@server"), DbType.String).Value = db.Server;
+                        cmd.Parameters.Add("@db", DbType.String).Value = db.Name;
+                        cmd.Parameters.Add("@server", DbType.String).Value = db.Server;
 
                         cmd.ExecuteScalar();
                     }
@@ -1880,8 +1880,7 @@ SET TEXTSIZE {0};", engine.dataLimit);
                             }
                             catch (Exception e)
                             {
-                                string msg = e.Message;
-                                OnFetchError(msg);
+                                OnFetchError(e.Message);
                                 ret = FetchResult.Error;
                                 if (eMode != ErrorMode.ContinueExecuting)
                                 {
