@@ -197,9 +197,9 @@ namespace ZalriLio.SQLMultiScript.Engine
                         break;
                 }
                 // Null contents, for example after a failed load, produce an empty file.
-                byte[] key = encoding.GetBytes(this.contents ?? string.Empty);
+                byte[] bytes = encoding.GetBytes(this.contents ?? string.Empty);
 
-                fs.Write(key, 0, key.Length);
+                fs.Write(bytes, 0, bytes.Length);
                 // This is reached only after both writes succeed. On an exception, modified and
                 // state are left unchanged.
                 this.modified = false;
@@ -351,7 +351,7 @@ namespace ZalriLio.SQLMultiScript.Engine
         /// This is the name reported by the server. Records before version 5 fall back to the
         /// entered server name.
         /// </summary>
-        string cserver;
+        string actualServerName;
         string name;
 
 
@@ -400,7 +400,7 @@ namespace ZalriLio.SQLMultiScript.Engine
             this.timeout = server.Timeout;
             this.packetSize = server.PacketSize;
             this.encryptConnection = server.EncryptConnection;
-            this.cserver = server.FixedServerName;
+            this.actualServerName = server.FixedServerName;
         }
 
         /// <summary>
@@ -419,14 +419,14 @@ namespace ZalriLio.SQLMultiScript.Engine
             this.timeout = database.timeout;
             this.protocol = database.protocol;
             this.selected = database.selected;
-            this.cserver = database.cserver;
+            this.actualServerName = database.actualServerName;
         }
 
         public string Server { get { return this.server; } }
 
         public string Name { get { return this.name; } }
 
-        internal string ActualServerName { get { return this.cserver; } set { this.cserver = value; } }
+        internal string ActualServerName { get { return this.actualServerName; } set { this.actualServerName = value; } }
 
 
         public string DisplayName
@@ -567,7 +567,7 @@ namespace ZalriLio.SQLMultiScript.Engine
         /// <summary>
         /// Version 1 SQL-login records carry no password, so they load with a null password and
         /// report RequiresLogin. Records before version 3 keep the field defaults of 10, 4096, no
-        /// encryption and the first protocol value. Records before version 5 take cserver from
+        /// encryption and the first protocol value. Records before version 5 take actualServerName from
         /// server.
         /// </summary>
         public bool Deserialize(int versionId, ISerializeFormatter formatter)
@@ -597,9 +597,9 @@ namespace ZalriLio.SQLMultiScript.Engine
                 this.selected = formatter.ReadBool("selected");
 
             if (versionId > 4)
-                this.cserver = formatter.ReadString("cserver");
+                this.actualServerName = formatter.ReadString("cserver");
             else
-                this.cserver = this.server;
+                this.actualServerName = this.server;
 
             return true; // return true to signal we updated our own version
         }
@@ -623,7 +623,7 @@ namespace ZalriLio.SQLMultiScript.Engine
             formatter.Write("packetSize", this.packetSize);
             formatter.Write("encrypted", this.encryptConnection);
             formatter.Write("selected", this.selected);
-            formatter.Write("cserver", this.cserver);
+            formatter.Write("cserver", this.actualServerName);
 
             // Don't forget to increment our version in Version after adding new serialized item!
         }
