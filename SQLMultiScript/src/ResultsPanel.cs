@@ -33,8 +33,8 @@ internal sealed class ResultsPanel : UserControl
     Font monoFont;
     bool scriptRunning;
 
-    DataTable textData;
-    DataTable gridData;
+    DataTable messagesData;
+    DataTable resultSetData;
     bool cancelWarningShown;
     bool dbFetchInProgress;
     bool resultFetchInProgress;
@@ -54,7 +54,7 @@ internal sealed class ResultsPanel : UserControl
     /// <summary>
     /// -1 means RowCountChanged is open. Any other value is the row count seen when it last ran.
     /// </summary>
-    int skipEvents = -1;
+    int handledRowCount = -1;
 
     FetchStateHandler executionComplete;
 
@@ -214,7 +214,7 @@ internal sealed class ResultsPanel : UserControl
             scriptState.SelectedTab = this.resultsTabControl.SelectedIndex;
         }
 
-        this.textData = data;
+        this.messagesData = data;
 
         switch (Program.CurrentProject.Options.DisplayFormat)
         {
@@ -560,7 +560,7 @@ internal sealed class ResultsPanel : UserControl
             scriptState.SelectedTab = this.resultsTabControl.SelectedIndex;
         }
 
-        this.gridData = data;
+        this.resultSetData = data;
 
         switch (Program.CurrentProject.Options.DisplayFormat)
         {
@@ -879,7 +879,7 @@ internal sealed class ResultsPanel : UserControl
     private void scriptTreeView_AfterSelect(object sender, TreeViewEventArgs e)
     {
         // Reopens RowCountChanged so the new database list triggers a result-set info request.
-        this.skipEvents = -1;
+        this.handledRowCount = -1;
         // Both requests belong to the previous selection. They are cancelled so their answers are
         // not shown for the new node.
         if (this.resultFetchInProgress)
@@ -939,24 +939,24 @@ internal sealed class ResultsPanel : UserControl
     /// Called when the result sets of a script are known
     /// </summary>
     /// <param name="sender"></param>
-    /// <param name="resultSetIds"></param>
-    public void OnResultSetsReady(object sender, IList<ResultSetInfo> resultSetIds)
+    /// <param name="resultSets"></param>
+    public void OnResultSetsReady(object sender, IList<ResultSetInfo> resultSets)
     {
         if (this.InvokeRequired)
         {
-            Invoke(new ResultSetsHandler(this.CreateResultTabPages), new object[] { resultSetIds });
+            Invoke(new ResultSetsHandler(this.CreateResultTabPages), new object[] { resultSets });
         }
         else
         {
-            this.CreateResultTabPages(resultSetIds);
+            this.CreateResultTabPages(resultSets);
         }
     }
 
     /// <summary>
     /// Creates the tab pages for the result sets
     /// </summary>
-    /// <param name="resultSetIds"></param>
-    private void CreateResultTabPages(IList<ResultSetInfo> resultSetIds)
+    /// <param name="resultSets"></param>
+    private void CreateResultTabPages(IList<ResultSetInfo> resultSets)
     {
         this.resultFetchInProgress = false;
         this.currentResultFetchId = -1;
@@ -977,21 +977,21 @@ internal sealed class ResultsPanel : UserControl
             // Index 0 is always the messages tab. One result set gets a tab named "Results".
             // Several get "Results 1" to "Results n" at indices 1 to n; for 3 sets that is
             // "Results 1" to "Results 3".
-            if (resultSetIds.Count == 1)
+            if (resultSets.Count == 1)
             {
                 // Just a messages and a results grid
                 TabPage page = new TabPage("Results");
-                page.Tag = resultSetIds[0];
+                page.Tag = resultSets[0];
                 page.UseVisualStyleBackColor = true;
                 this.resultsTabControl.TabPages.Add(page);
             }
-            else if (resultSetIds.Count > 1)
+            else if (resultSets.Count > 1)
             {
                 // A messages tab and one tab per result set
-                for (int i = 0; i < resultSetIds.Count; i++)
+                for (int i = 0; i < resultSets.Count; i++)
                 {
                     TabPage page = new TabPage(String.Format("Results {0}", i + 1));
-                    page.Tag = resultSetIds[i];
+                    page.Tag = resultSets[i];
                     page.UseVisualStyleBackColor = true;
                     this.resultsTabControl.TabPages.Add(page);
                 }
@@ -1041,7 +1041,7 @@ internal sealed class ResultsPanel : UserControl
         }
 
         // With no result sets only the messages tab exists. It is loaded explicitly.
-        if (resultSetIds.Count == 0)
+        if (resultSets.Count == 0)
         {
             TabControlEventArgs args = new TabControlEventArgs(this.resultsTabControl.TabPages[0],
                                                                0, TabControlAction.Selected);
@@ -1112,10 +1112,10 @@ internal sealed class ResultsPanel : UserControl
         this.currentDBFetchId = Program.Engine.GetMessages(fetchId, script, dbs);
     }
 
-    private void FetchResults(int fetchNo, ScriptRecord script, IList<Database> dbs, int batchCount, int resultSetNumber)
+    private void FetchResults(int fetchId, ScriptRecord script, IList<Database> dbs, int batchNo, int resultSetNumber)
     {
         this.dbFetchInProgress = true;
-        this.currentDBFetchId = Program.Engine.GetDataset(fetchNo, script, dbs, batchCount, resultSetNumber);
+        this.currentDBFetchId = Program.Engine.GetDataset(fetchId, script, dbs, batchNo, resultSetNumber);
     }
     #endregion
 
@@ -1130,8 +1130,8 @@ internal sealed class ResultsPanel : UserControl
     {
         // Cached data belongs to the tab being left. Clearing it keeps chkDB re-rendering and
         // saving from mixing in another tab's table.
-        this.gridData = null;
-        this.textData = null;
+        this.resultSetData = null;
+        this.messagesData = null;
 
         this.textOutput = null;
 
@@ -1198,11 +1198,11 @@ internal sealed class ResultsPanel : UserControl
         {
             if (this.resultsTabControl.SelectedIndex == 0)
             {
-                this.ProcessTextResult(this.textData);
+                this.ProcessTextResult(this.messagesData);
                 return;
             }
 
-            this.ProcessDataResult(this.gridData);
+            this.ProcessDataResult(this.resultSetData);
         }
     }
     #endregion
@@ -1442,10 +1442,10 @@ internal sealed class ResultsPanel : UserControl
     #region Delete
     private void deleteButton_Click(object sender, EventArgs e)
     {
-        this.gridData = null;
+        this.resultSetData = null;
         // Cached tables belong to the node being deleted. Dropping them keeps a later chkDB toggle
         // or save from using them.
-        this.textData = null;
+        this.messagesData = null;
         this.textOutput = null;
 
         if (this.scriptTreeView.SelectedNode.Level == 0)
@@ -1520,8 +1520,8 @@ internal sealed class ResultsPanel : UserControl
     /// <param name="e"></param>
     private void deleteAllButton_Click(object sender, EventArgs e)
     {
-        this.gridData = null;
-        this.textData = null;
+        this.resultSetData = null;
+        this.messagesData = null;
         this.textOutput = null;
 
         Program.Engine.DeleteAll();
@@ -1672,9 +1672,9 @@ internal sealed class ResultsPanel : UserControl
                 // Tab 0 exports the messages table, other tabs the result set. All columns are
                 // written, whatever chkDB shows.
                 if (this.resultsTabControl.SelectedIndex == 0)
-                    reader = this.textData.CreateDataReader();
+                    reader = this.messagesData.CreateDataReader();
                 else
-                    reader = this.gridData.CreateDataReader();
+                    reader = this.resultSetData.CreateDataReader();
 
                 try
                 {
@@ -1846,8 +1846,7 @@ internal sealed class ResultsPanel : UserControl
             // If there was a valid icon, draw it
             if (img != null)
             {
-                Rectangle r = e.Bounds;
-                r = new Rectangle(r.X + e.Bounds.Width - img.Width, e.Bounds.Y, img.Width, img.Height);
+                Rectangle r = new Rectangle(e.Bounds.X + e.Bounds.Width - img.Width, e.Bounds.Y, img.Width, img.Height);
                 e.Graphics.DrawImage(img, r);
             }
         }
@@ -1990,18 +1989,18 @@ internal sealed class ResultsPanel : UserControl
     #region BestWidthColumns
     /// <summary>
     /// The first row-count change after a selection or timer tick is handled here. The count seen
-    /// is stored in skipEvents, and further changes are ignored until refreshTimer_Tick resets it
+    /// is stored in handledRowCount, and further changes are ignored until refreshTimer_Tick resets it
     /// to -1. This stops every arriving database row from re-requesting result-set info.
     /// </summary>
     private void databaseGridView_RowCountChanged(object sender, EventArgs e)
     {
-        if (this.skipEvents != -1)
+        if (this.handledRowCount != -1)
         {
             return;
         }
         // Any value other than -1 closes this handler. The stored count lets the timer tell
         // whether more rows arrived since.
-        this.skipEvents = this.databaseGridView.RowCount;
+        this.handledRowCount = this.databaseGridView.RowCount;
         this.databaseNameColumn.BestFit();
 
         if (this.resultFetchInProgress)
@@ -2075,12 +2074,12 @@ internal sealed class ResultsPanel : UserControl
 
     /// <summary>
     /// Runs every 2000 ms. If databases were added after RowCountChanged ran, the name column is
-    /// refitted and result-set info is requested again. skipEvents always returns to -1, so the
+    /// refitted and result-set info is requested again. handledRowCount always returns to -1, so the
     /// next row change is handled at once.
     /// </summary>
     private void refreshTimer_Tick(object sender, EventArgs e)
     {
-        if (this.skipEvents != -1 && this.skipEvents < this.databaseGridView.RowCount)
+        if (this.handledRowCount != -1 && this.handledRowCount < this.databaseGridView.RowCount)
         {
             this.databaseNameColumn.BestFit();
 
@@ -2102,7 +2101,7 @@ internal sealed class ResultsPanel : UserControl
             }
         }
 
-        this.skipEvents = -1;
+        this.handledRowCount = -1;
     }
 
     private void ResultsPanel_Paint(object sender, PaintEventArgs e)
@@ -2140,14 +2139,14 @@ internal sealed class ResultsPanel : UserControl
                         // turned by 120 degrees and lightness and saturation are mirrored around
                         // 0.5. For example, highlight brightness 0.25 gives (0.25-0.5)*2 = -0.5,
                         // Brightness gives -0.87, and l = 0.5+0.435 = 0.935.
-                        double r = Brightness((SystemColors.Highlight.GetBrightness() - 0.5) * 2);
-                        double x = Brightness((SystemColors.Highlight.GetSaturation() - 0.5) * 2);
+                        double brightness = Brightness((SystemColors.Highlight.GetBrightness() - 0.5) * 2);
+                        double saturation = Brightness((SystemColors.Highlight.GetSaturation() - 0.5) * 2);
                         // GetHue is in degrees and is brought into 0..1 here. For example, hue 210
                         // gives (210-120)/360 = 0.25. The % 1 keeps h below 1, so FromHLS gets a
                         // sextant from 0 to 5.
                         double h = Math.Abs((SystemColors.Highlight.GetHue() - 120.0) / 360 % 1);
-                        double s = 0.5 - x / 2;
-                        double l = 0.5 - r / 2;
+                        double s = 0.5 - saturation / 2;
+                        double l = 0.5 - brightness / 2;
 
                         e.Appearance.ForeColor = FromHLS(h, s, l);
                         #endregion
