@@ -192,21 +192,21 @@ internal sealed class ResultsPanel : UserControl
     {
         if (InvokeRequired)
         {
-            Invoke(new DataTableHandler(this.ProcessTextResult), new object[] { data });
+            Invoke(new DataTableHandler(this.ProcessMessagesResult), new object[] { data });
         }
         else
         {
-            this.ProcessTextResult(data);
+            this.ProcessMessagesResult(data);
         }
     }
     #endregion
 
-    #region ProcessTextResult
+    #region ProcessMessagesResult
     /// <summary>
-    /// Process text results
+    /// Process message results
     /// </summary>
     /// <param name="data"></param>
-    void ProcessTextResult(DataTable data)
+    void ProcessMessagesResult(DataTable data)
     {
         if (this.scriptTreeView.SelectedNode != null && this.scriptTreeView.SelectedNode.Tag is ScriptFetchState)
         {
@@ -219,22 +219,22 @@ internal sealed class ResultsPanel : UserControl
         switch (Program.CurrentProject.Options.DisplayFormat)
         {
             case DisplayFormat.Grid:
-                this.DisplayGridResults(data);
+                this.DisplayMessagesGrid(data);
                 break;
 
             case DisplayFormat.Text:
-                this.DisplayTextResults(data);
+                this.DisplayMessagesText(data);
                 break;
         }
     }
     #endregion
 
-    #region DisplayTextResults
+    #region DisplayMessagesText
     /// <summary>
-    /// Display results as text
+    /// Display messages as text
     /// </summary>
     /// <param name="data"></param>
-    void DisplayTextResults(DataTable data)
+    void DisplayMessagesText(DataTable data)
     {
         if (data == null)
         {
@@ -331,12 +331,12 @@ internal sealed class ResultsPanel : UserControl
     }
     #endregion
 
-    #region DisplayGridResults
+    #region DisplayMessagesGrid
     /// <summary>
-    /// Display data in a grid
+    /// Display messages in a grid
     /// </summary>
     /// <param name="data"></param>
-    void DisplayGridResults(DataTable data)
+    void DisplayMessagesGrid(DataTable data)
     {
         this.SaveViewLayout();
 
@@ -1198,7 +1198,7 @@ internal sealed class ResultsPanel : UserControl
         {
             if (this.resultsTabControl.SelectedIndex == 0)
             {
-                this.ProcessTextResult(this.messagesData);
+                this.ProcessMessagesResult(this.messagesData);
                 return;
             }
 
