@@ -304,12 +304,12 @@ internal static class Program
 			{
 				if(settings != null)
 				{
-					object point = settings.GetValue("SplitDistance");
+					object value = settings.GetValue("SplitDistance");
 					int position = 0;
 					// The value goes through ToString so that numeric and string values both
 					// parse. A missing value, an unparsable value or one the splitter rejects
 					// leaves the current distance.
-					if(point != null && int.TryParse(point.ToString(), out position))
+					if(value != null && int.TryParse(value.ToString(), out position))
 					{
 						splitter.SplitterDistance = position;
 					}
@@ -326,12 +326,12 @@ internal static class Program
 	/// </summary>
 	private static Process getRunningInstance()
 	{
-		Process processHandle = Process.GetCurrentProcess();
-		Process[] sameProcessNames = Process.GetProcessesByName(processHandle.ProcessName);
+		Process currentProcess = Process.GetCurrentProcess();
+		Process[] sameNameProcesses = Process.GetProcessesByName(currentProcess.ProcessName);
 
-		foreach (Process processItem in sameProcessNames) 
+		foreach (Process processItem in sameNameProcesses) 
 		{
-			if (processItem.Id != processHandle.Id) 
+			if (processItem.Id != currentProcess.Id) 
 			{
 				return processItem;
 			}
@@ -375,8 +375,7 @@ internal static class Program
 	/// <returns></returns>
 	private static string getProductVersion(Assembly assembly)
 	{
-		string productVersion = assembly.GetName().Version.Minor.ToString();
-		return productVersion;
+		return assembly.GetName().Version.Minor.ToString();
 	}
 
 	/// <summary>
