@@ -116,7 +116,7 @@ internal sealed class EditDatabaseForm : Form
     }
 
     private Exception
-    TestConnection(string _connectionString)
+    TestConnection(string connectionString)
     {
         try
         {
@@ -124,7 +124,7 @@ internal sealed class EditDatabaseForm : Form
             // is rethrown by EndInvoke in the callback.
             using (SqlConnection conn = new SqlConnection())
             {
-                conn.ConnectionString = _connectionString;
+                conn.ConnectionString = connectionString;
                 conn.Open();
                 conn.Close();
                 return null;
@@ -199,10 +199,10 @@ internal sealed class EditDatabaseForm : Form
 
     #region Dispose Pattern
 
-    protected override void Dispose(bool _disposing)
+    protected override void Dispose(bool disposing)
     {
-        if (_disposing && (components != null)) { components.Dispose(); }
-        base.Dispose(_disposing);
+        if (disposing && (components != null)) { components.Dispose(); }
+        base.Dispose(disposing);
     }
 
     #endregion
