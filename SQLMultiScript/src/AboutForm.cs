@@ -60,9 +60,9 @@ internal sealed class AboutForm : System.Windows.Forms.Form
 		// would tick again and stack further dialogs.
 		timer1.Enabled = false;
 
-		using (EasterEggForm fe = new EasterEggForm())
+		using (EasterEggForm easterEgg = new EasterEggForm())
 		{
-			fe.ShowDialog(this);
+			easterEgg.ShowDialog(this);
 		}
 	}
 
