@@ -7,7 +7,7 @@ internal sealed class Counter
 	/// <summary>Used to lock the object while the count is being changed</summary>
 	private object lockTarget = new object();
 	/// <summary>The ongoing count</summary>
-	private int lockCount = 0;
+	private int count = 0;
 
 	/// <summary>
 	/// Creates a counter starting at zero
@@ -23,7 +23,7 @@ internal sealed class Counter
 	public Counter(int initialCount)
 	{
 		// Setting the starting count raises no events.
-		lockCount = initialCount;
+		count = initialCount;
 	}
 
 	/// <summary>
@@ -33,7 +33,7 @@ internal sealed class Counter
 	{
 		int newCount;
 		lock (lockTarget)
-			newCount = ++lockCount;
+			newCount = ++count;
 
 		// Handlers run outside the lock, so a slow handler does not hold up other threads that
 		// change the count.
@@ -49,9 +49,9 @@ internal sealed class Counter
 		int newCount;
 		lock (lockTarget)
 		{
-			lockCount--;
+			count--;
 			// Read inside the lock, so the event reports the value this call produced.
-			newCount = lockCount;
+			newCount = count;
 		}
 
 		// Fires on every decrement ending at zero or below; both 1→0 and 0→-1 raise it.
@@ -64,17 +64,17 @@ internal sealed class Counter
 	/// </summary>
 	public int Value
 	{
-		get { return lockCount; }
+		get { return count; }
 		set
 		{
-			int oldCount;
+			int newCount;
 
 			lock (lockTarget)
-				oldCount = lockCount = value;
+				newCount = count = value;
 
 			// Setting zero or below raises ZeroReached even when the count was already there.
-			if (oldCount <= 0 && ZeroReached != null)
-				ZeroReached(this, new CountChangedEventArgs(oldCount));
+			if (newCount <= 0 && ZeroReached != null)
+				ZeroReached(this, new CountChangedEventArgs(newCount));
 		}
 	}
 
