@@ -165,8 +165,7 @@ class RectangleHelpers
     {
         // A zero or negative whole width yields 100 instead of dividing by zero. Part 50 of whole
         // 200 gives 25, and a part wider than whole gives more than 100.
-        int Cov = whole.Width <= 0 ? 100 : part.Width * 100 / whole.Width;
-        return Cov;
+        return whole.Width <= 0 ? 100 : part.Width * 100 / whole.Width;
     }
 
 
@@ -275,16 +274,16 @@ class RectangleHelpers
     {
         // The caller owns the returned bitmap; source is left unchanged.
         Bitmap Greyscale = new Bitmap(source.Width, source.Height);
-        // x walks rows and z walks columns, so GetPixel and SetPixel take (z, x) as (column, row).
-        for (int x = 0; x < Greyscale.Height; x++)
+        // y walks rows and x walks columns, so GetPixel and SetPixel take (x, y) as (column, row).
+        for (int y = 0; y < Greyscale.Height; y++)
         {
-            for (int z = 0; z < Greyscale.Width; z++)
+            for (int x = 0; x < Greyscale.Width; x++)
             {
-                Color c = source.GetPixel(z, x);
-                // The weights sum to 1.0, so clr stays within 0 to 255; alpha is carried over
+                Color c = source.GetPixel(x, y);
+                // The weights sum to 1.0, so grey stays within 0 to 255; alpha is carried over
                 // unchanged.
-                int clr = (int)(c.R * 0.3 + c.G * 0.59 + c.B * 0.11);
-                Greyscale.SetPixel(z, x, Color.FromArgb(c.A, clr, clr, clr));
+                int grey = (int)(c.R * 0.3 + c.G * 0.59 + c.B * 0.11);
+                Greyscale.SetPixel(x, y, Color.FromArgb(c.A, grey, grey, grey));
             }
         }
 
