@@ -12,20 +12,20 @@ class RedrawSuppressingTabControl : Win.TabControl
     /// <summary>
     /// Counts outstanding requests so nested ones balance; releasing never drops below zero.
     /// </summary>
-    private int ScrollBlockers = 0;
+    private int SuppressionRequests = 0;
 
     /// <summary>
     /// Returns whether redraw suppression is active.
     /// </summary>
-    public bool IsRedrawSuppressed() { return ScrollBlockers > 0; }
+    public bool IsRedrawSuppressed() { return SuppressionRequests > 0; }
 
     /// <summary>
     /// Allows external objects to request or release redraw suppression.
     /// </summary>
-    public void SetRedrawSuppressed(bool _block)
+    public void SetRedrawSuppressed(bool suppress)
     {
-        if (_block) { ++ScrollBlockers; }
-        else { ScrollBlockers = Math.Max(0, ScrollBlockers - 1); }
+        if (suppress) { ++SuppressionRequests; }
+        else { SuppressionRequests = Math.Max(0, SuppressionRequests - 1); }
     }
 
     private class NativeMethods
@@ -41,7 +41,6 @@ class RedrawSuppressingTabControl : Win.TabControl
     {
         if (m.Msg == WM_SETFOCUS && IsRedrawSuppressed())
         {
-            Win.MethodInvoker trigger = null;
             // For WM_SETFOCUS, wParam is the window that lost focus, or zero if there is none.
             IntPtr hwnd = m.WParam;
 
@@ -53,7 +52,7 @@ class RedrawSuppressingTabControl : Win.TabControl
                 this.Visible = false;
 
                 // Hand the focus over asynchronously.
-                if (trigger == null) { trigger = delegate() { WndProc_Change_SetFocus(hwnd); }; }
+                Win.MethodInvoker trigger = delegate() { RestoreFocusAndRedraw(hwnd); };
                 // BeginInvoke defers the hand-over until after this message, which base.WndProc
                 // still processes. The deferred call gives focus back to the window from wParam.
                 this.BeginInvoke(trigger);
@@ -66,9 +65,9 @@ class RedrawSuppressingTabControl : Win.TabControl
     /// Undoes the WndProc step: restores focus to the given window, shows the control and
     /// re-enables drawing on the parent.
     /// </summary>
-    private void WndProc_Change_SetFocus(IntPtr _trigger)
+    private void RestoreFocusAndRedraw(IntPtr focusWindow)
     {
-        NativeMethods.SetFocus(_trigger);
+        NativeMethods.SetFocus(focusWindow);
         this.Visible = true;
         // Re-enable redrawing on the parent and repaint it.
         NativeMethods.SendMessage(this.Parent.Handle, WM_SETREDRAW, new IntPtr(-1), IntPtr.Zero);
