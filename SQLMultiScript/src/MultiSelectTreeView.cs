@@ -43,7 +43,7 @@ internal sealed class MultiSelectTreeView : TreeView
 	/// <summary>The last dragging node</summary>
 	private TreeNode lastDragNode = null;
 	/// <summary>True while a mouse button is held down after clicking outside an expand/collapse glyph</summary>
-	private bool lastDragEvent;
+	private bool dragStarted;
 	/// <summary>The currently selected nodes</summary>
 	private Dictionary<TreeNode, object> selectedNodes = new Dictionary<TreeNode, object>();
 	/// <summary>Overridden node colors, keyed on the nodes themselves</summary>
@@ -57,7 +57,7 @@ internal sealed class MultiSelectTreeView : TreeView
 	/// <summary>Background colour of selected nodes when control doesn't have the focus</summary>
 	private Color inactiveSelectionColor = SystemColors.Highlight;
 	/// <summary>True if selection is multiple, false otherwise</summary>
-	private bool handleSelection = true;
+	private bool multiSelectEnabled = true;
 	/// <summary>Required designer variable.</summary>
 	private System.ComponentModel.IContainer components = null;
 
@@ -88,8 +88,8 @@ internal sealed class MultiSelectTreeView : TreeView
 	/// </summary>
 	public bool MultiSelectEnabled
 	{
-		get { return handleSelection; }
-		set { handleSelection = value; }
+		get { return multiSelectEnabled; }
+		set { multiSelectEnabled = value; }
 	}
 
 	/// <summary>Fired when the set of selected nodes changes</summary>
@@ -208,7 +208,7 @@ internal sealed class MultiSelectTreeView : TreeView
 	{
 		// Drag-selection runs only on a plain left-button drag that began outside an
 		// expand/collapse glyph.
-		if (lastDragEvent
+		if (dragStarted
 			&& e.Button == MouseButtons.Left
 			&& ModifierKeys == Keys.None)
 		{
@@ -248,7 +248,7 @@ internal sealed class MultiSelectTreeView : TreeView
 		// A click on the expand/collapse glyph neither starts a drag nor moves the focus.
 		if (HitTest(e.Location).Location != TreeViewHitTestLocations.PlusMinus)
 		{
-			lastDragEvent = true;
+			dragStarted = true;
 			FocusedNode = node;
 		}
 		// A right-click on a node that is already selected leaves the current selection as it is.
@@ -259,7 +259,7 @@ internal sealed class MultiSelectTreeView : TreeView
 
 	private void OnMouseUp(object sender, MouseEventArgs e)
 	{
-		lastDragEvent = false;
+		dragStarted = false;
 	}
 
 	/// <summary>
@@ -459,15 +459,15 @@ internal sealed class MultiSelectTreeView : TreeView
 	/// <summary>
 	/// Selects the specified node
 	/// </summary>
-	/// <param name="nextNode">The node to select</param>
-	private void SelectNode(TreeNode nextNode)
+	/// <param name="node">The node to select</param>
+	private void SelectNode(TreeNode node)
 	{
 		// Selecting a node that is already selected changes nothing.
-		if (!selectedNodes.ContainsKey(nextNode))
+		if (!selectedNodes.ContainsKey(node))
 		{
-			selectedNodes.Add(nextNode, null);
-			nextNode.BackColor = SelectionBackColor;
-			nextNode.ForeColor = SelectionForeColor;
+			selectedNodes.Add(node, null);
+			node.BackColor = SelectionBackColor;
+			node.ForeColor = SelectionForeColor;
 		}
 	}
 
@@ -719,7 +719,7 @@ internal sealed class MultiSelectTreeView : TreeView
 			currentNode != null && currentNode.Value != lastNode;
 			currentNode = currentNode.Next)
 		{
-			TreeNode node = (TreeNode)currentNode.Value;
+			TreeNode node = currentNode.Value;
 			// For selection, expanded nodes on the path are skipped; the last node is always
 			// added.
 			if (node != null && (includeContractedNodes || !node.IsExpanded))
