@@ -40,10 +40,10 @@ sealed class MouseWheelFilter : IMessageFilter
             // Mouse wheel event passed as message. Determine the window this mouse event is actually intended for.
             uint xp = LowWord(m.LParam);
             uint yp = HighWord(m.LParam);
-            IntPtr h = WindowFromPoint(new NativePoint { X = (short)xp, Y = (short)yp });
+            IntPtr targetWindow = WindowFromPoint(new NativePoint { X = (short)xp, Y = (short)yp });
 
             // Forward the message to that window.
-            if (h != IntPtr.Zero) { SendMessage(h, (uint)m.Msg, m.WParam, m.LParam); }
+            if (targetWindow != IntPtr.Zero) { SendMessage(targetWindow, (uint)m.Msg, m.WParam, m.LParam); }
 
             // Returning true swallows the original message, even when no window lies under the
             // pointer. SendMessage calls the target directly without passing this filter, so there

@@ -12,34 +12,34 @@ internal class ServerRegistry
 	/// <summary>
 	/// Created on first access; the engine's added-server list is read only once, at that point.
 	/// </summary>
-	private static ServerRegistry obj;
+	private static ServerRegistry instance;
 
 	/// <summary>The single shared instance</summary>
 	public static ServerRegistry Instance
 	{
 		get
 		{
-			if (obj == null)
-				obj = new ServerRegistry();
-			return obj;
+			if (instance == null)
+				instance = new ServerRegistry();
+			return instance;
 		}
 	}
 
 	private ServerRegistry()
 	{
-		// Field initializers run before the constructor body, so addedServerDict already exists
+		// Field initializers run before the constructor body, so serverDict already exists
 		// here although it is declared below.
-		List<Server> tempAdded = MultiScriptApplication.Application.AddedServers;
-		addedServerNames = new List<string>(tempAdded.Count);
-		foreach (Server s in tempAdded)
+		List<Server> addedServers = MultiScriptApplication.Application.AddedServers;
+		addedServerNames = new List<string>(addedServers.Count);
+		foreach (Server s in addedServers)
 		{
 			addedServerNames.Add(s.ServerName);
-			addedServerDict[s.ServerName] = s;
+			serverDict[s.ServerName] = s;
 		}
 	}
 
 	/// <summary>A dictionary of all of the servers, keyed by server name</summary>
-	private Dictionary<string, Server> addedServerDict = new Dictionary<string, Server>();
+	private Dictionary<string, Server> serverDict = new Dictionary<string, Server>();
 
 	/// <summary>Thread safeness</summary>
 	private object sync = new object();
@@ -64,10 +64,10 @@ internal class ServerRegistry
 
 			// Re-adding a known name replaces the stored Server object and leaves the name list
 			// unchanged.
-			if (!addedServerDict.ContainsKey(newServer.ServerName))
-				addedServerDict.Add(newServer.ServerName, newServer);
+			if (!serverDict.ContainsKey(newServer.ServerName))
+				serverDict.Add(newServer.ServerName, newServer);
 			else
-				addedServerDict[newServer.ServerName] = newServer;
+				serverDict[newServer.ServerName] = newServer;
 		}
 	}
 
@@ -85,8 +85,8 @@ internal class ServerRegistry
 			foreach (string serverName in addedServerNames)
 			{
 				// A name with no dictionary entry is left out of the saved list.
-				if (addedServerDict.ContainsKey(serverName))
-					servers.Add(addedServerDict[serverName]);
+				if (serverDict.ContainsKey(serverName))
+					servers.Add(serverDict[serverName]);
 			}
 		}
 		MultiScriptApplication.Application.AddedServers = servers;
@@ -105,27 +105,27 @@ internal class ServerRegistry
 
 		lock (sync)
 		{
-			oldDict = new Dictionary<string, Server>(addedServerDict);
-			addedServerDict.Clear();
+			oldDict = new Dictionary<string, Server>(serverDict);
+			serverDict.Clear();
 			foreach (string serverName in serverNames)
 			{
 				// Server objects are reused for names found again, keeping their state. Names no
 				// longer found are dropped unless they were added by hand.
 				if (oldDict.ContainsKey(serverName))
-					addedServerDict.Add(serverName, oldDict[serverName]);
+					serverDict.Add(serverName, oldDict[serverName]);
 				else
-					addedServerDict.Add(serverName, new Server(serverName));
+					serverDict.Add(serverName, new Server(serverName));
 			}
 
 			// add back any servers that were manually added to the list
 			foreach (string serverName in addedServerNames)
 			{
-				if (!addedServerDict.ContainsKey(serverName))
+				if (!serverDict.ContainsKey(serverName))
 				{
 					if (oldDict.ContainsKey(serverName))
-						addedServerDict.Add(serverName, oldDict[serverName]);
+						serverDict.Add(serverName, oldDict[serverName]);
 					else
-						addedServerDict.Add(serverName, new Server(serverName));
+						serverDict.Add(serverName, new Server(serverName));
 				}
 			}
 		}
@@ -159,7 +159,7 @@ internal class ServerRegistry
 		{
 			// A removed server can come back on the next RefreshServers if it is found again.
 			addedServerNames.Remove(server.ServerName);
-			addedServerDict.Remove(server.ServerName);
+			serverDict.Remove(server.ServerName);
 		}
 	}
 
@@ -170,7 +170,7 @@ internal class ServerRegistry
 		{
 			List<Server> servers;
 			lock (sync)
-				servers = new List<Server>(addedServerDict.Values);
+				servers = new List<Server>(serverDict.Values);
 
 			// Sorted on this caller's own copy, outside the lock.
 			servers.Sort(delegate(Server left, Server right) { return left.ServerName.CompareTo(right.ServerName); });
