@@ -60,15 +60,13 @@ internal sealed class MainForm : Form
 
 		this.Text = AssemblyInfo.GetTitle();
 
-		// The results panel shows what the engine reports. Its OnResultsReady shows messages and
-		// its OnMessagesReady shows result sets, so each event goes to the handler that does its
-		// work. Running out of disk space or memory for results cancels the run with a warning.
+		// The results panel shows what the engine reports. Running out of disk space or memory for results cancels the run with a warning.
 		ZalriLio.SQLMultiScript.Engine.Engine engine = Program.Engine;
 		engine.FetchingScripts += new ZalriLio.SQLMultiScript.Engine.Engine.FetchingScriptsHandler(this.m_ResultsPanel.OnFetching);
 		engine.FetchedScript += new ZalriLio.SQLMultiScript.Engine.Engine.ScriptFetchedHandler(this.m_ResultsPanel.OnFetched);
 		engine.DataSetInfoRetrived += new ZalriLio.SQLMultiScript.Engine.Engine.DataSetInfoRetrivedHandler(this.m_ResultsPanel.OnResultSetsReady);
-		engine.DataSetRetrived += new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnMessagesReady);
-		engine.MessagesRetrived += new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnResultsReady);
+		engine.DataSetRetrived += new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnDataSetReady);
+		engine.MessagesRetrived += new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnMessagesReady);
 		engine.OutOfSpaceError += new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.m_ResultsPanel.OnFetchCancelRequested);
 		engine.ResultsOutOfMemError += new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.m_ResultsPanel.OnFetchCancelRequested);
 
@@ -681,7 +679,7 @@ internal sealed class MainForm : Form
 		Program.SaveSplitterDistance(this.m_WorkSplitContainer, "WorkSplitter");
 		Program.SaveSplitterDistance(this.m_ListsSplitContainer, "ListsSplitter");
 		// Despite its name this saves the panel's splitters.
-		this.m_ResultsPanel.RestoreSplitters();
+		this.m_ResultsPanel.SaveSplitters();
 	}
 
 	protected override void Dispose(bool disposing)
@@ -694,8 +692,8 @@ internal sealed class MainForm : Form
 				engine.FetchingScripts -= new ZalriLio.SQLMultiScript.Engine.Engine.FetchingScriptsHandler(this.m_ResultsPanel.OnFetching);
 				engine.FetchedScript -= new ZalriLio.SQLMultiScript.Engine.Engine.ScriptFetchedHandler(this.m_ResultsPanel.OnFetched);
 				engine.DataSetInfoRetrived -= new ZalriLio.SQLMultiScript.Engine.Engine.DataSetInfoRetrivedHandler(this.m_ResultsPanel.OnResultSetsReady);
-				engine.DataSetRetrived -= new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnMessagesReady);
-				engine.MessagesRetrived -= new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnResultsReady);
+				engine.DataSetRetrived -= new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnDataSetReady);
+				engine.MessagesRetrived -= new ZalriLio.SQLMultiScript.Engine.Engine.DataTableRetrivedHandler(this.m_ResultsPanel.OnMessagesReady);
 				engine.OutOfSpaceError -= new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.m_ResultsPanel.OnFetchCancelRequested);
 				engine.ResultsOutOfMemError -= new ZalriLio.SQLMultiScript.Engine.Engine.EngineErrorHandler(this.m_ResultsPanel.OnFetchCancelRequested);
 			}

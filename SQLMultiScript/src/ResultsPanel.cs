@@ -153,11 +153,11 @@ internal sealed class ResultsPanel : UserControl
         Program.RestoreSplitterDistance(this.databaseSplitContainer, "ResultsSplitter1");
     }
 
-    #region RestoreSplitters
+    #region SaveSplitters
     /// <summary>
     /// Saves the splitter positions
     /// </summary>
-    internal void RestoreSplitters()
+    internal void SaveSplitters()
     {
         Program.SaveSplitterDistance(this.databaseSplitContainer, "ResultsSplitter1");
         Program.SaveSplitterDistance(this.resultSplitContainer, "ResultsSplitter2");
@@ -170,7 +170,7 @@ internal sealed class ResultsPanel : UserControl
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="data"></param>
-    public void OnMessagesReady(object sender, DataTable data)
+    public void OnDataSetReady(object sender, DataTable data)
     {
         if (InvokeRequired)
         {
@@ -188,7 +188,7 @@ internal sealed class ResultsPanel : UserControl
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="data"></param>
-    public void OnResultsReady(object sender, DataTable data)
+    public void OnMessagesReady(object sender, DataTable data)
     {
         if (InvokeRequired)
         {

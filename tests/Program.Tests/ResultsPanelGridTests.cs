@@ -68,7 +68,7 @@ public class ResultsPanelGridTests : ResultsPanelFixture
 		m_Panel.OnResultSetsReady(m_Engine, new List<ResultSetInfo> {
 			new ResultSetInfo { fetchId = 3, script = m_Script, batchNo = 0, dataSetNo = 0 },
 			new ResultSetInfo { fetchId = 3, script = m_Script, batchNo = 0, dataSetNo = 1 } });
-		m_Panel.OnMessagesReady(m_Engine, rows);
+		m_Panel.OnDataSetReady(m_Engine, rows);
 		Application.DoEvents();
 	}
 
@@ -81,7 +81,7 @@ public class ResultsPanelGridTests : ResultsPanelFixture
 		messages.Rows.Add("127.0.0.1,14330.Sales", "info", "(1 row(s) affected)");
 		messages.Rows.Add("127.0.0.1,14330.Stock", "error", "Invalid object name 'Orders'.");
 		Field<TabControl>("resultsTabControl").SelectedIndex = 0;
-		m_Panel.OnResultsReady(m_Engine, messages);
+		m_Panel.OnMessagesReady(m_Engine, messages);
 		Application.DoEvents();
 	}
 
@@ -142,7 +142,7 @@ public class ResultsPanelGridTests : ResultsPanelFixture
 	{
 		StoreMessage(m_Sales, "sales done");
 		StoreMessage(m_Stock, "stock done");
-		m_Engine.MessagesRetrived += m_Panel.OnResultsReady;
+		m_Engine.MessagesRetrived += m_Panel.OnMessagesReady;
 		GridControl dataGrid = Field<GridControl>("dataGridControl");
 		m_Panel.OnResultSetsReady(m_Engine, new List<ResultSetInfo>());
 		PumpUntil(() => dataGrid.DataSource != null);
@@ -177,10 +177,10 @@ public class ResultsPanelGridTests : ResultsPanelFixture
 		TabControl tabs = Field<TabControl>("resultsTabControl");
 		includeDatabase.Checked = false;
 		tabs.SelectedIndex = 2;
-		m_Panel.OnMessagesReady(m_Engine, Totals(1, 2));
+		m_Panel.OnDataSetReady(m_Engine, Totals(1, 2));
 		includeDatabase.Checked = true;
 		tabs.SelectedIndex = 1;
-		m_Panel.OnMessagesReady(m_Engine, Totals(43, 8));
+		m_Panel.OnDataSetReady(m_Engine, Totals(43, 8));
 		Application.DoEvents();
 
 		Assert.Equal(new[] { "Server Name", "Database Name", "Total" }, Headers(grid));
@@ -197,7 +197,7 @@ public class ResultsPanelGridTests : ResultsPanelFixture
 		messages.Columns.Add("TYPE");
 		messages.Columns.Add("MESSAGE");
 		messages.Rows.Add("127.0.0.1,14330.Sales", "error", "Msg 208, Level 16, State 1, Line 1\r\nInvalid object name 'my_table' (x-y ~z).");
-		m_Panel.OnResultsReady(m_Engine, messages);
+		m_Panel.OnMessagesReady(m_Engine, messages);
 		Application.DoEvents();
 
 		string text = Field<RichTextBox>("resultsTextBox").Text;

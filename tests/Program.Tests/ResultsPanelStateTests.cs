@@ -62,7 +62,7 @@ public class ResultsPanelStateTests : ResultsPanelFixture
 		messages.Columns.Add("TYPE");
 		messages.Columns.Add("MESSAGE");
 		messages.Rows.Add("127.0.0.1,14330.Stock", "error", "Invalid object name 'Orders'.");
-		m_Panel.OnResultsReady(m_Engine, messages);
+		m_Panel.OnMessagesReady(m_Engine, messages);
 		DevExpress.XtraGrid.GridControl dataGrid = Field<DevExpress.XtraGrid.GridControl>("dataGridControl");
 		Assert.Same(dataGrid, tabs.TabPages[0].Controls[0]);
 		Assert.Same(messages, dataGrid.DataSource);
@@ -74,7 +74,7 @@ public class ResultsPanelStateTests : ResultsPanelFixture
 		rows.Columns.Add("DATABASE_NAME");
 		rows.Columns.Add("Total", typeof(int));
 		rows.Rows.Add("127.0.0.1,14330", "Sales", 42);
-		m_Panel.OnMessagesReady(m_Engine, rows);
+		m_Panel.OnDataSetReady(m_Engine, rows);
 		Assert.Same(dataGrid, tabs.TabPages[1].Controls[0]);
 		Assert.Same(rows, dataGrid.DataSource);
 		Assert.Equal(1, ((ScriptFetchState) tree.SelectedNode.Tag).SelectedTab);
