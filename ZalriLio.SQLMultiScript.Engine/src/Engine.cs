@@ -37,7 +37,7 @@ namespace ZalriLio.SQLMultiScript.Engine
         private volatile bool retrieveCancelled;
         private int fetchThreadsCreated;
 
-        public event BeforeFetchEventArgs BeforeFetch
+        public event BeforeFetchHandler BeforeFetch
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
@@ -57,7 +57,7 @@ namespace ZalriLio.SQLMultiScript.Engine
         private volatile int xmlLimit = 1024 * 1024 * 2;
         private volatile int dataLimit = 65535;
         private volatile bool outOfSpaceReported;
-        private BeforeFetchEventArgs beforeFetch;
+        private BeforeFetchHandler beforeFetch;
         private FetchingScriptsHandler fetchingScripts;
         private ScriptFetchedHandler fetchedScript;
         private DataSetInfoRetrivedHandler dataSetInfoRetrived;
@@ -1603,7 +1603,7 @@ CREATE TABLE MESSAGES ([DATABASE_NAME] TEXT, [SERVER_NAME] TEXT, [SCRIPT_NAME] T
             }
         }
 
-        public delegate void BeforeFetchEventArgs(IList<ScriptRecord> scripts, IList<Database> databases);
+        public delegate void BeforeFetchHandler(IList<ScriptRecord> scripts, IList<Database> databases);
 
         public delegate void DataSetInfoRetrivedHandler(object sender, IList<ResultSetInfo> e);
 
