@@ -30,7 +30,7 @@ internal sealed class AboutForm : System.Windows.Forms.Form
 
 	private void AboutForm_Load(object sender, System.EventArgs e)
 	{
-		copyrightLabel.Text = AssemblyInfo.AssemblyCopyrightAttribute;
+		copyrightLabel.Text = AssemblyInfo.AssemblyCopyright;
 		this.versionLabel.Text = "SQL Multi Script " + AssemblyInfo.AssemblyVersion;
 
 		//show the licence info

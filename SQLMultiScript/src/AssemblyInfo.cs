@@ -18,7 +18,7 @@ internal class AssemblyInfo
 	/// Throws if the assembly has no AssemblyCopyrightAttribute, since element 0 is read without a
 	/// length check.
 	/// </summary>
-	public static string AssemblyCopyrightAttribute
+	public static string AssemblyCopyright
 	{  
 		get 
 		{
